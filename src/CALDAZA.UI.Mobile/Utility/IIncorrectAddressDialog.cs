@@ -1,0 +1,8 @@
+namespace CALDAZA.UI.Mobile.Utility
+{
+    public interface IIncorrectAddressDialog
+    {
+        void ShowDialog(string title, string message, string yesBtnTitle, string noBtnTitle);
+        void DismissDialog();
+    }
+}

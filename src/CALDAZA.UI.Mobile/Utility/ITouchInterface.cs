@@ -1,0 +1,9 @@
+using System;
+
+namespace CALDAZA.UI.Mobile.Utility
+{
+    public interface ITouchInterface
+    {
+        DateTime lastTouchTime();
+    }
+}

@@ -1,0 +1,94 @@
+using CALDAZA.UI.Mobile.Controls;
+using CALDAZA.UI.Mobile.PageModels.Common;
+using CALDAZA.UI.Mobile.PageModels.Payments;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
+
+namespace CALDAZA.UI.Mobile.Pages.Payments
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AutoPaymentReviewPage : ContentPage
+    {
+        public AutoPaymentReviewPage()
+        {
+            InitializeComponent();
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
+        }
+
+        PaymentBaseModel _localViewModal;
+
+        public AutoPaymentReviewPage(PaymentBaseModel paymentBaseModel)
+        {
+            InitializeComponent();
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
+
+            paymentBaseModel.Loaded = true;
+            _localViewModal = paymentBaseModel;
+            this.BindingContext = paymentBaseModel;
+        }
+        protected override  void OnAppearing()
+        {
+            base.OnAppearing();
+
+            if (_localViewModal.Loaded)
+            {
+                _localViewModal.SubscribeMailboxNotification();
+
+                _localViewModal.SubscribeAnnouncementPopupMessage();
+
+                 _ = Task.Run(async () =>
+                 {
+                     await _localViewModal.LoadMailNotification();
+
+                     _localViewModal.IsAnnouncementReadyToLoadCarousel = await _localViewModal.LoadAnnouncementsByArea("Premiums");
+
+                     Device.BeginInvokeOnMainThread(() =>
+                     {
+                         if (_localViewModal.IsAnnouncementReadyToLoadCarousel)
+                         {
+                             var subscribedAnnouncements = _localViewModal.AnnouncementDetails;
+                             AnnouncementCarouselContainer.Children.Clear();
+                             AnnouncementCarouselContainer.Children.Add(new AnnouncementCarouselView(_localViewModal.AnnouncementDetails.Count));
+
+                             if (_localViewModal.ObjSessionModel.IsAnnouncementCollabsed)
+                             {
+                                 _localViewModal.AnnouncementIsExpanded = false;
+                                 _localViewModal.AnnouncementLayoutHeight = 21;
+                                 _localViewModal.AnnouncementStateIcon = ImageConstants.UpArrowWhite;
+
+                                 MessagingCenter.Send("StartAnnouncementCarousel", "isStartAnnouncementCarousel", false);
+                             }
+                             else
+                             {
+                                 _localViewModal.AnnouncementIsExpanded = true;
+                                 _localViewModal.AnnouncementLayoutHeight = 60;
+                                 _localViewModal.AnnouncementStateIcon = ImageConstants.DownArrowWhite;
+
+                                 MessagingCenter.Send("StartAnnouncementCarousel", "isStartAnnouncementCarousel", true);
+                             }
+                         }
+                     });
+                 });
+
+                if (BindingContext != null)
+                {
+                    (BindingContext as BasePageModel).NavigationPageTitle = "Recurring";
+                }
+
+                _localViewModal.Loaded = false;
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            _localViewModal.UnsubscribeMailboxNotification();
+
+            _localViewModal.UnsubscribeAnnouncementPopupMessage();
+        }
+    }
+}

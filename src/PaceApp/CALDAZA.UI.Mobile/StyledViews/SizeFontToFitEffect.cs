@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace CALDAZA.UI.Mobile.StyledViews
+{
+    public class SizeFontToFitEffect : RoutingEffect
+    {
+        public SizeFontToFitEffect() : base("CALDAZA.SizeFontToFitEffect")
+        {
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Threading.Tasks;
+using CALDAZA.UI.Mobile.Controls;
+using CALDAZA.UI.Mobile.PageModels.Common;
+using CALDAZA.UI.Mobile.PageModels.Payments;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
+
+namespace CALDAZA.UI.Mobile.Pages.Payments
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AutoPaymentConfirmationPage : ContentPage
+    {
+        AutoPaymentBaseModel _localViewModal;
+        public AutoPaymentConfirmationPage()
+        {
+            InitializeComponent();
+            this.On<iOS>().SetUseSafeArea(true);
+        }
+
+        public AutoPaymentConfirmationPage(AutoPaymentBaseModel autoPaymentBaseModel)
+        {
+            InitializeComponent();
+            this.On<iOS>().SetUseSafeArea(true);
+            _localViewModal = autoPaymentBaseModel;
+            BindingContext = autoPaymentBaseModel;
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (!_localViewModal.Loaded)
+                return;
+
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
+
+            Task.Run(async () =>
+            {
+                await _localViewModal.LoadMailNotification();
+                _localViewModal.IsAnnouncementReadyToLoadCarousel = await _localViewModal.LoadAnnouncementsByArea("Premiums");
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    if (!_localViewModal.IsAnnouncementReadyToLoadCarousel) return;
+                    var firstLoad = _localViewModal.AnnouncementDetails;
+                    AnnouncementCarouselContainer.Children.Clear();
+                    AnnouncementCarouselContainer.Children.Add(new AnnouncementCarouselView(_localViewModal.AnnouncementDetails.Count));
+
+                    if (_localViewModal.ObjSessionModel.IsAnnouncementCollabsed)
+                    {
+                        _localViewModal.AnnouncementIsExpanded = false;
+                        _localViewModal.AnnouncementLayoutHeight = 21;
+                        _localViewModal.AnnouncementStateIcon = ImageConstants.UpArrowWhite;
+                        MessagingCenter.Send("StartAnnouncementCarousel", "isStartAnnouncementCarousel", false);
+                    }
+                    else
+                    {
+                        _localViewModal.AnnouncementIsExpanded = true;
+                        _localViewModal.AnnouncementLayoutHeight = 60;
+                        _localViewModal.AnnouncementStateIcon = ImageConstants.DownArrowWhite;
+                        MessagingCenter.Send("StartAnnouncementCarousel", "isStartAnnouncementCarousel", true);
+                    }
+                });
+            });
+            if (BindingContext != null)
+            {
+                (BindingContext as BasePageModel).NavigationPageTitle = "Recurring";
+            }
+            _localViewModal.Loaded = false;
+        }
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _localViewModal.UnsubscribeMailboxNotification();
+            _localViewModal.UnsubscribeAnnouncementPopupMessage();
+        }
+    }
+}
