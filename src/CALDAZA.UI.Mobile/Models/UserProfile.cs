@@ -1,4 +1,3 @@
-using System.ComponentModel.DataAnnotations;
 using CALDAZA.UI.Mobile.Services;
 using CALDAZA.UI.Mobile.Models;
 using Xamarin.Essentials;

@@ -6,8 +6,13 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Payments {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentConfirmationPage : ContentPage {
+        private StackLayout AnnouncementCarouselContainer;
+        private ContentView popUpAnnouncementMessage;
+        private StackLayout Container;
+        private Grid ActivityContainer;
+        private Grid Activity;
+
         private void InitializeComponent() {
             var successImageStyle = new Style(typeof(Image));
             successImageStyle.Setters.Add(new Setter { Property = Image.SourceProperty, Value = ImageConstants.ConfirmationTick });

@@ -1,6 +1,7 @@
 using CALDAZA.UI.Mobile.PageModels.Common;
 using CALDAZA.UI.Mobile.PageModels.Payments;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using System.Timers;
 using System;
@@ -16,13 +17,13 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         public PaymentSchedulePage()
         {
             InitializeComponent();
-            Page.SetUseSafeArea(On<iOS>(), true);
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<iOS>(), true);
         }
 
         public PaymentSchedulePage(OneTimePaymentBaseModel oneTimeBaseModel)
         {
             InitializeComponent();
-            Page.SetUseSafeArea(On<iOS>(), true);
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<iOS>(), true);
             this._localViewModal = oneTimeBaseModel;
             this.BindingContext = oneTimeBaseModel;
         }

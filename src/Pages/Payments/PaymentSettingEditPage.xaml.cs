@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CALDAZA.UI.Mobile.Models;
 using CALDAZA.UI.Mobile.PageModels.Payments;
 using CALDAZA.UI.Mobile.PageModels.Settings;
-using CALDAZA.UI.Mobile.UserSettings;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

@@ -3,6 +3,7 @@ using CALDAZA.UI.Mobile.PageModels.Payments;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 namespace CALDAZA.UI.Mobile.Pages.Payments

@@ -1,6 +1,5 @@
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.PageModels.Payments;
-using CALDAZA.UI.Mobile.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

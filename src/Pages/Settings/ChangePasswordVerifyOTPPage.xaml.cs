@@ -2,6 +2,7 @@ using CALDAZA.UI.Mobile.PageModels.Settings;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 namespace CALDAZA.UI.Mobile.Pages.Settings

@@ -1,7 +1,6 @@
 using CALDAZA.UI.Mobile.Behaviors;
-using CALDAZA.UI.Mobile.Pages.Main;
-using CALDAZA.UI.Mobile.Services.Implementation;
-using CALDAZA.UI.Mobile.Services.Interface;
+using CALDAZA.UI.Mobile.Models;
+using CALDAZA.UI.Mobile.PageModels.Authentication;
 using System;
 using Xamarin.Forms;
 
@@ -9,24 +8,36 @@ namespace CALDAZA.UI.Mobile.Pages.Authentication
 {
 	public partial class ChangePassword : ContentPage, IDisposable
 	{
+		private Entry EmailControl;
+		private EmailValidatorBehavior EmailValidator;
+		private Entry TemporaryPasswordControl;
+		private Entry PasswordControl;
+		private PasswordStrengthValidatorBehavior PasswordValidator;
+		private Entry ConfirmPasswordControl;
+		private StackLayout Container;
+		private Grid ActivityContainer;
+		private Grid Activity;
+
 		#region Constructors
 
 		public ChangePassword()
 		{
 			InitializeComponent();
-			Container.ChangePasswordView();
 		}
 
-		public ChangePassword(string email)
+		public ChangePassword(ChangePasswordRequest passwordRequest)
 		{
-			Context = new ChangePasswordService();
 			InitializeComponent();
-			BindingContext = Context;
-			EmailControl.Text = Context.ObjChangePasswordRequest.EmailAddress = email;
-			Container.ChangePasswordView();
+			var pageModel = new ChangePasswordPageModel(passwordRequest);
+			BindingContext = pageModel;
+			_ = pageModel.LoadEmailAddress();
 		}
 
 		#endregion Constructors
+
+		public void Dispose()
+		{
+		}
 
 		#region Layout
 
@@ -353,57 +364,5 @@ namespace CALDAZA.UI.Mobile.Pages.Authentication
 		}
 
 		#endregion Layout
-
-		#region Methods
-
-		private bool permitRequest = true;
-
-		/// <summary>
-		/// The change password command
-		/// </summary>
-		private async void ChangePasswordCommand()
-		{
-			try
-			{
-				if (PasswordValidator.strength >= 3 && permitRequest == true)
-				{
-					bool response = await Context.ChangePasswordService();
-					if (response)
-					{
-						if (Context.StrErrorMessage == SuccessConstants.ChangePasswordSuccess)
-						{
-							SettingsService.IsReset = false;
-							ObservableListExtension.MessageResult = await WindowService.ShowAlert(Context.StrErrorMessage, "Alert", new string[] { "OK" }, Application.Current.MainPage.Navigation);
-							if (ObservableListExtension.MessageResult == 0)
-							{
-								Application.Current.MainPage = new CALDAZA.UI.Mobile.MainPage();
-							}
-						}
-
-						else {
-							SettingsService.IsReset = false;
-							await App.AppNavigation.NavigationAlert(Context.StrErrorMessage, "Alert", new string[] { "OK" }, Application.Current.MainPage.Navigation);
-						}
-
-					}
-					else
-					{
-						await App.AppNavigation.NavigationAlert(Context.StrErrorMessage, "Alert", new string[] { "OK" }, Application.Current.MainPage.Navigation);
-					}
-				}
-
-			}
-			catch (Exception ex)
-			{
-				await WindowService.ShowAlert(ex.Message, "Alert", new string[] { "OK" }, Application.Current.MainPage.Navigation);
-			}
-		}
-		private async void CancelCommand()
-		{
-			GlobalSingleton.Instance.ObjUserSessionData = false;
-			SettingsService.IsReset= false;
-			MessagingCenter.Send<MasterDetailPageMenu>(new MasterDetailPageMenu(new Pages.Armor.ArmoredTunneledViews.ProtectionList()), "ViewProtect");
-		}
-		#endregion Methods
 	}
 }

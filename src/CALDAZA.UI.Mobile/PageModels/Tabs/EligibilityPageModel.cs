@@ -11,7 +11,6 @@ using Xamarin.Essentials;
 using CALDAZA.UI.Mobile.Utility;
 using CALDAZA.UI.Mobile.Models;
 using CALDAZA.UI.Mobile.PageModels.Common;
-using CALDAZA.UI.Mobile.Pages.Profile;
 
 namespace CALDAZA.UI.Mobile.PageModels.Tabs
 {

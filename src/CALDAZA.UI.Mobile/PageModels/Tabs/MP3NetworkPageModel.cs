@@ -6,7 +6,6 @@ using CALDAZA.UI.Mobile.Utility;
 using System.Threading.Tasks;
 using CALDAZA.UI.Mobile.Models;
 using System.Net.Http;
-using CALDAZA.UI.Mobile.PageModels.Account;
 using Newtonsoft.Json;
 
 namespace CALDAZA.UI.Mobile.PageModels.Tabs

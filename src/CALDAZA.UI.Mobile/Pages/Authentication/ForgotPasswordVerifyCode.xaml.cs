@@ -1,16 +1,13 @@
 using System;
 using CALDAZA.UI.Mobile.Behaviors;
-using CALDAZA.UI.Mobile.Constants;
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.Pages.Common;
-using CALDAZA.UI.Mobile.ViewModels.Auth;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Authentication
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ForgotPasswordVerifyCode : ContentPage, IDisposable
     {
         private Entry EmailControl;
@@ -26,11 +23,6 @@ namespace CALDAZA.UI.Mobile.Pages.Authentication
         private StackLayout Container;
         private Grid ActivityContainer;
         private Grid Activity;
-
-        public ForgotPasswordVerifyCode()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {

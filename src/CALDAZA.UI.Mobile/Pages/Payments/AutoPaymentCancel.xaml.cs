@@ -6,13 +6,10 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
     using System.Threading.Tasks;
     using CALDAZA.UI.Mobile.Controls;
     using CALDAZA.UI.Mobile.PageModels.Payments;
-    using CALDAZA.UI.Mobile.Pages.BaseClass;
-    using CALDAZA.UI.Mobile.ServiceInvoker;
     using Xamarin.Forms;
     using Xamarin.Forms.PlatformConfiguration;
     using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
     using Xamarin.Forms.Xaml;
-    using CALDAZA.UI.Mobile.Pages;
     using CALDAZA.UI.Mobile.Helpers;
 
     /// <summary>

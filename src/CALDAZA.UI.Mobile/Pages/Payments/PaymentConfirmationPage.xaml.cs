@@ -3,12 +3,12 @@ using System.Threading.Tasks;
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.PageModels.Payments;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 namespace CALDAZA.UI.Mobile.Pages.Payments
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages\\Payments\\PaymentConfirmationPage.xaml")]
     public partial class PaymentConfirmationPage : ContentPage
     {
         private OneTimePaymentBaseModel _localViewModal;

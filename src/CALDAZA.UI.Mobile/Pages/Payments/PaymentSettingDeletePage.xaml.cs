@@ -1,8 +1,6 @@
-using CALDAZA.UI.Mobile.Contracts.Utilities;
 using CALDAZA.UI.Mobile.Helpers;
 using CALDAZA.UI.Mobile.Models;
 using CALDAZA.UI.Mobile.PageModels.Payments;
-using CALDAZA.UI.Mobile.Resources;
 using CALDAZA.UI.Mobile.Services;
 using System;
 using System.Threading.Tasks;

@@ -8,9 +8,16 @@ using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Payments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentSettingPage : ContentPage
     {
+        private ListView lstPaymentSetting;
+        private StackLayout AnnouncementCarouselContainer;
+        private ContentView popUpAnnouncementMessage;
+        private StackLayout Container;
+        private Grid ActivityContainer;
+        private Grid Activity;
+        private PaymentSettingPage PaymentSetPage;
+
         private void InitializeComponent()
         {
             var rootLayout = new AbsoluteLayout();
@@ -78,12 +85,7 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
             lstPaymentSetting.SetBinding(ListView.IsRefreshingProperty, "IsRefreshing");
             lstPaymentSetting.BackgroundColor = Color.White;
 
-            var accountTemplate = new DataTemplate();
-            var accountTemplateLoader = new ga();
-            accountTemplateLoader.parentValues = new object[] { accountTemplate, lstPaymentSetting, contentGrid, mainGrid, rootLayout, this };
-            accountTemplateLoader.root = this;
-            ((IDataTemplate)accountTemplate).LoadTemplate = accountTemplateLoader.LoadDataTemplate;
-            lstPaymentSetting.ItemTemplate = accountTemplate;
+            lstPaymentSetting.ItemTemplate = new DataTemplate(LoadDataTemplate);
 
             // List footer: "add a new payment account" row
             var addMethodFooter = new Grid
@@ -397,6 +399,53 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
             rootLayout.Children.Add(Activity);
 
             Content = rootLayout;
+        }
+
+        /// <summary>
+        /// Account row: nickname, expired / expires-soon / default icons and the arrow.
+        /// </summary>
+        private object LoadDataTemplate()
+        {
+            var row = new Grid { RowSpacing = 3, ColumnSpacing = 0, BackgroundColor = Color.White };
+            row.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50, GridUnitType.Star) });
+            row.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(.60, GridUnitType.Star) });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(.15, GridUnitType.Star) });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(.15, GridUnitType.Star) });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(.1, GridUnitType.Star) });
+
+            var nickName = new Label { Style = (Style)GetStaticResource("PLabelB"), VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.WordWrap, HorizontalTextAlignment = TextAlignment.Start };
+            nickName.SetBinding(Label.TextProperty, "NickName");
+            row.Children.Add(nickName, 0, 0);
+
+            var cardState = new StackLayout { Margin = new Thickness(0, 10, 0, 10), HeightRequest = 25 };
+            cardState.Children.Add(CreateRowIcon("IsExpired", "booltoExpiredImageConverter", "CCExpired"));
+            cardState.Children.Add(CreateRowIcon("IsExpireSoon", "booltoExpireSoonImageConverter", "CCExpiresSoon"));
+            row.Children.Add(cardState, 1, 0);
+
+            var defaultState = new StackLayout { Margin = new Thickness(0, 10, 0, 10), HeightRequest = 25 };
+            defaultState.Children.Add(CreateRowIcon("IsDefault", "booltoDefaultImageConverter", null));
+            row.Children.Add(defaultState, 2, 0);
+
+            var arrow = new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalOptions = LayoutOptions.EndAndExpand, Margin = new Thickness(0, 0, 15, 0) };
+            arrow.Children.Add(new Image { WidthRequest = 20, HeightRequest = 20, Style = (Style)GetStaticResource("Image_Right_Arrow") });
+            row.Children.Add(arrow, 3, 0);
+
+            row.Children.Add(new BoxView { Color = Color.FromRgb(211, 211, 211), HeightRequest = 1, Margin = new Thickness(0, 0, 15, 0) }, 0, 4, 1, 2);
+            return new ViewCell { View = row };
+        }
+
+        private Image CreateRowIcon(string path, string converterKey, string tapParameter)
+        {
+            var icon = new Image { HorizontalOptions = LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, WidthRequest = 25 };
+            icon.SetBinding(Image.SourceProperty, path, converter: (IValueConverter)GetStaticResource(converterKey));
+            if (tapParameter != null)
+            {
+                var tap = new TapGestureRecognizer { CommandParameter = tapParameter };
+                tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.CreditCardTapCommand", source: lstPaymentSetting));
+                icon.GestureRecognizers.Add(tap);
+            }
+            return icon;
         }
 
         private static void RegisterScopedName(INameScope nameScope, string name, Element element)

@@ -7,6 +7,16 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
 {
 	public partial class ChangeUserNamePage : ContentPage
 	{
+		private EmailValidatorBehavior EmailValidator;
+		private StackLayout AnnouncementCarouselContainer;
+		private ContentView popUpAnnouncementMessage;
+		private ContentView ShowChangeUserNamePopup;
+		private ContentView ShowEmailUpdatePopup;
+		private ContentView ShowLogoutNotificationPopup;
+		private StackLayout Container;
+		private Grid ActivityContainer;
+		private Grid Activity;
+
 		private void InitializeComponent()
 		{
 			EmailValidator = new EmailValidatorBehavior();

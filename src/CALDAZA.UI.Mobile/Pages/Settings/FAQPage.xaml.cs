@@ -4,7 +4,6 @@ using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.Pages.Common;
 using CALDAZA.UI.Mobile.PageModels.Settings;
 using CALDAZA.UI.Mobile.Services;
-using CALDAZA.UI.Mobile.Utilities;
 using Xamarin.Forms;
 
 namespace CALDAZA.UI.Mobile.Pages.Settings

@@ -1,4 +1,3 @@
-using CALDAZA.UI.Mobile.Constants;
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.PageModels.Tabs;
 using CALDAZA.UI.Mobile.Pages.Common;

@@ -12,6 +12,10 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
 {
     public partial class WorkHistoryPage : ContentPage
     {
+        private StackLayout SearchSection, AnnouncementCarouselContainer, Container;
+        private ContentView popUpAnnouncementMessage;
+        private Grid ActivityContainer, Activity;
+
         private void InitializeComponent()
         {
             // Page resources

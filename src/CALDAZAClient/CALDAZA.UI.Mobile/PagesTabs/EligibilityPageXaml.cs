@@ -1,9 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CaldaZa.UI.Common;
 using Xamarin.Essentials;
 using UsingResxLocalization;
-using CALDAZA.UI.Mobile.Utilities;
 using CALDAZA.UI.Mobile.Controls;
 
 namespace CALDAZA.UI.Mobile.Pages.Tabs 

@@ -5,11 +5,9 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using IdentityModel.OidcClient.Browser;
-using CALDAZA.UI.Mobile.ApiManager;
 using CALDAZA.UI.Mobile.Models;
 using CALDAZA.UI.Mobile.Pages;
 using CALDAZA.UI.Mobile.Pages.Authentication;
-using CALDAZA.UI.Mobile.Services.UserSession;
 using CALDAZA.UI.Mobile.Utility;
 using static IdentityModel.OidcClient.OidcClientOptions;
 

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CALDAZA.UI.Mobile.PageModels.Settings;
 using CALDAZA.UI.Mobile.Models;
-using CaldaZa.API;
 using CALDAZA.UI.Mobile.Services;
 
 namespace CALDAZA.UI.Mobile.Pages.Settings

@@ -1,10 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using CALDAZA.UI.Mobile;
-using CALDAZA.UI.Mobile.Overrides;
 using CALDAZA.UI.Mobile.PageModels.Authentication;
 using CALDAZA.UI.Mobile.PageModels.Settings;
-using CALDAZA.UI.Mobile.Resources;
 using CALDAZA.UI.Mobile.Services;
 using CALDAZA.UI.Mobile.Utility;
 using Xamarin.Forms;

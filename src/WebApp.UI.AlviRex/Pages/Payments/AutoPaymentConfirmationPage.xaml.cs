@@ -4,6 +4,7 @@ using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.PageModels.Common;
 using CALDAZA.UI.Mobile.PageModels.Payments;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using CALDAZA.UI.Mobile.Pages.Tabs;
 using CALDAZA.UI.Mobile.Services;
 using CALDAZA.UI.Mobile.Utility;
-using CALDAZA.UI.Mobile.ViewModels.Tabs;
 using System.Collections.Generic;
 using Xamarin.Forms;
 
@@ -11,6 +10,9 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
     {
         private sealed partial class WorkHistoryItemTemplate
         {
+            internal object[] parentValues;
+            internal WorkHistoryPage root;
+
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using CALDAZA.UI.Mobile.Models;
-using CALDAZA.UI.Mobile.Pages.Preference;
 using CALDAZA.UI.Mobile.Pages.Tabs;
 using CALDAZA.UI.Mobile.Utility;
 using Newtonsoft.Json;

@@ -146,6 +146,8 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
 
         public System.Windows.Input.ICommand MaintenanceAlertCommand { get; set; }
         public System.Windows.Input.ICommand ApplicationDisableCommand { get; set; }
+        public System.Windows.Input.ICommand TermsCommand { get; set; }
+        public System.Windows.Input.ICommand PrivacyPolicyCommand { get; set; }
 
 
 
@@ -167,6 +169,8 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
             this.VerifyCodeCommand = new Command(OnVerify);
             this.RememberMeCommand = new Command(OnRememberMe);
             this.MaintenanceAlertCommand = new Command(this.OnMaintenanceAlertCommand);
+            this.TermsCommand = new Command(this.OnTerms);
+            this.PrivacyPolicyCommand = new Command(this.OnPrivacy);
             this.storageService = new DataStorageService();
             this.isRememberEmail = false;
             this.CheckRememberEmailID();
@@ -453,6 +457,16 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
             {
                 App.Current.MainPage = new NeedHelp(false);
             }
+        }
+
+        private void OnTerms()
+        {
+            Device.OpenUri(new Uri(ApplicationConfig.TermsConditionsUrl));
+        }
+
+        private void OnPrivacy()
+        {
+            Device.OpenUri(new Uri(ApplicationConfig.PrivacyUrl));
         }
 
         private async void OnVerify()

@@ -293,7 +293,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
             OnPropertyChanged("SelectedAccount");
         }
 
-        public void SetSelectedAccount(int paymentMethodID, AccountDetail DeletepaymentMethod)
+        public void SetSelectedAccount(int paymentMethodID, AccountDetail DeletepaymentMethod = null)
         {
             selectedAccount = AccountDetails.Where(x => x.PaymentMethodId == paymentMethodID).FirstOrDefault();
             OnPropertyChanged("SelectedAccount");

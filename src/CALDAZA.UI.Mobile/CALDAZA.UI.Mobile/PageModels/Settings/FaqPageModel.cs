@@ -341,7 +341,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Settings
             if (response != null)
             {
                 List<CategoryQuestions> list = JsonConvert.DeserializeObject<List<CategoryQuestions>>(await response.HttpResponseMessage.Content.ReadAsStringAsync());
-                CategoryQuestionsList.AddRange(list);
+                CategoryQuestionsList = CategoryQuestionsList.Concat(list).ToList();
                 CategoryQuestionSelectedText = StringResources.PICKER_QUESTION_DISPLAYPROPERTY;
                 SelectedCategoryQuestion = CategoryQuestionsList[0];
                 IsEnabledCategory = true;
@@ -452,7 +452,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Settings
                 FaqId = 0,
                 Description = "All"
             };
-            SubCategoryQuestionsList.Insert(0, question);
+            SubCategoryQuestionsList = new[] { question }.Concat(SubCategoryQuestionsList).ToList();
         }
         private void CheckSearchResult()
         {

@@ -1,7 +1,6 @@
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.PageModels.Authentication;
 using CALDAZA.UI.Mobile.Services;
-using CALDAZA.UI.Mobile.Template;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using CALDAZA.UI.Mobile.Controls;
-using CALDAZA.UI.Mobile.Model.Constant;
 using CALDAZA.UI.Mobile.PageModels.Common;
 using CALDAZA.UI.Mobile.PageModels.Payments;
 using Xamarin.Forms;

@@ -20,6 +20,7 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         public EligibilityPage()
         {
             InitializeComponent();
+            listview.ItemTemplate = CreateEligibilityItemTemplate();
             _localViewModal = new EligibilityPageModel();
             BindingContext = _localViewModal;
 

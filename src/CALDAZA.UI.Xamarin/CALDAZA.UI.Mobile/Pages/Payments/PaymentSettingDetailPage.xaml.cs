@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CALDAZA.UI.Mobile.ViewModels.Payments;
 using CALDAZA.UI.Mobile.Pages.Payments;
 using CALDAZA.UI.Mobile.Converter;
 using UsingResxLocalization;

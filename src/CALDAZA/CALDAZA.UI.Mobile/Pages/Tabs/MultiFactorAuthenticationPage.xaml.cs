@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using CALDAZA.UI.Mobile.Controls;
-using CALDAZA.UI.Mobile.Controls.Popups;
 using CALDAZA.UI.Mobile.PageModels.Tabs;
 using CALDAZA.UI.Mobile.Pages.Settings;
 using CALDAZA.UI.Mobile.Services;

@@ -5,7 +5,6 @@ using CALDAZA.UI.Mobile.Pages.Settings;
 using CALDAZA.UI.Mobile.Pages.Tabs;
 using CALDAZA.UI.Mobile.Utility;
 using Newtonsoft.Json;
-using PCLStorage;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

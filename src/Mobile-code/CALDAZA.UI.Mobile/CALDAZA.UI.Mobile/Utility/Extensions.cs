@@ -15,7 +15,7 @@ namespace CALDAZA.UI.Mobile.Utility
             return string.IsNullOrEmpty(str) ? str : str.Trim().ToLower();
         }
 
-        public static string PdfFileName(string fileName)
+        public static string PdfFileName(this string fileName)
         {
             return fileName.Replace(" ", "").Replace("\"", "");
         }

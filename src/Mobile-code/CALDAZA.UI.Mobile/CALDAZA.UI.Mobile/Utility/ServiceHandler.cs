@@ -17,7 +17,7 @@ namespace CALDAZA.UI.Mobile.Utility
     }
     public static class CaldazaServiceHandler
     {
-        public static async Task<CaldazaResponseMessage> HttpClientJsonBodyPostAsync(string rawRequestJson, string ctrlMethod,string caller, bool isPutMethod = false)
+        public static async Task<CaldazaResponseMessage> HttpClientJsonBodyPostAsync(string rawRequestJson, string ctrlMethod,string caller = null, bool isPutMethod = false)
         {
             if (!CrossConnectivity.Current.IsConnected)
             {
@@ -110,7 +110,7 @@ namespace CALDAZA.UI.Mobile.Utility
             return null;
         }
 
-        public static async Task<CaldazaResponseMessage> HttpClientPostAsync(string ctrlMethod, string caller, bool isPutMethod = false, string rawRequestJson = null)
+        public static async Task<CaldazaResponseMessage> HttpClientPostAsync(string ctrlMethod, string caller = null, bool isPutMethod = false, string rawRequestJson = null)
         {
             if (!CrossConnectivity.Current.IsConnected)
             {
@@ -151,7 +151,7 @@ namespace CALDAZA.UI.Mobile.Utility
             return null;
         }
 
-        public static async Task<CaldazaResponseMessage> HttpClientGetAsync(string apiMethod, string caller)
+        public static async Task<CaldazaResponseMessage> HttpClientGetAsync(string apiMethod, string caller = null)
         {
             if (!CrossConnectivity.Current.IsConnected)
             {

@@ -3,12 +3,10 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using System.Windows.Input;
 using CALDAZA.UI.Mobile.PageModels.Common;
-using PCLStorage;
 using CALDAZA.UI.Mobile.Models;
 using CALDAZA.UI.Mobile.Utility;
 using Xamarin.Essentials;
 using IdentityModel.OidcClient;
-using CALDAZA.UI.Mobile.Pages.Accounts;
 using CALDAZA.UI.Mobile.Pages.Payments;
 
 namespace CALDAZA.UI.Mobile.PageModels.Payments

@@ -5,6 +5,7 @@ using CALDAZA.UI.Mobile.PageModels.Payments;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
@@ -18,14 +19,14 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         public AutoPaymentPage()
         {
             InitializeComponent();
-            Page.SetUseSafeArea(On<iOS>(), true);
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<iOS>(), true);
             this._localViewModal = new AutoPaymentBaseModel(Navigation);
             this.BindingContext = this._localViewModal;
         }
         public AutoPaymentPage(AutoPaymentBaseModel model)
         {
             InitializeComponent();
-            Page.SetUseSafeArea(On<iOS>(), true);
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<iOS>(), true);
             this._localViewModal = model;
             this.BindingContext = _localViewModal;
             this._localViewModal.SetSelectedAccount(model.EditRecurringEnrollment.PaymentMethodID);

@@ -8,7 +8,6 @@ using CALDAZA.UI.Mobile.PageModels.Common;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using TaskStatus = System.Threading.Tasks.TaskStatus;
-using static CALDAZA.UI.Mobile.DependencyServices.Enums;
 
 namespace CALDAZA.UI.Mobile.PageModels.Settings
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using CALDAZA.UI.Mobile.Models;
-using CALDAZA.UI.Mobile.Models.Common;
 using CALDAZA.UI.Mobile.PageModels.Common;
 using Newtonsoft.Json;
 using System.Linq;

@@ -1,14 +1,11 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using CALDAZA.UI.Mobile.Models.Common;
 using CALDAZA.UI.Mobile.PageModels.Common;
 using Xamarin.Forms;
 using CALDAZA.UI.Mobile.Utility;
 using Newtonsoft.Json;
-using CALDAZA.UI.Mobile.DependencyServices;
 using CALDAZA.UI.Mobile.Models;
-using static CALDAZA.UI.Mobile.DependencyServices.Enums;
 
 namespace CALDAZA.UI.Mobile.PageModels.Settings
 {

@@ -360,6 +360,12 @@ namespace CALDAZA.UI.Mobile {
             }
         }
         
+        internal static string ALERT_MFA_METHOD_VERIFIED {
+            get {
+                return ResourceManager.GetString("ALERT_MFA_METHOD_VERIFIED", resourceCulture);
+            }
+        }
+
         internal static string ALERT_NO_INTERNET {
             get {
                 return ResourceManager.GetString("ALERT_NO_INTERNET", resourceCulture);
@@ -396,6 +402,12 @@ namespace CALDAZA.UI.Mobile {
             }
         }
         
+        internal static string ALERT_SELECT_VERIFICATION_METHOD {
+            get {
+                return ResourceManager.GetString("ALERT_SELECT_VERIFICATION_METHOD", resourceCulture);
+            }
+        }
+
         internal static string ALERT_SERVICE_UNAVAILABLE {
             get {
                 return ResourceManager.GetString("ALERT_SERVICE_UNAVAILABLE", resourceCulture);
@@ -498,6 +510,12 @@ namespace CALDAZA.UI.Mobile {
             }
         }
 
+        internal static string ALERT_TITLE_NEEDHELP {
+            get {
+                return ResourceManager.GetString("ALERT_TITLE_NEEDHELP", resourceCulture);
+            }
+        }
+
         internal static string ALERT_TITLE_PAYPREMIUM {
             get {
                 return ResourceManager.GetString("ALERT_TITLE_PAYPREMIUM", resourceCulture);
@@ -564,6 +582,12 @@ namespace CALDAZA.UI.Mobile {
             }
         }
         
+        internal static string ALERT_VERIFICATION_CODE_RESENT {
+            get {
+                return ResourceManager.GetString("ALERT_VERIFICATION_CODE_RESENT", resourceCulture);
+            }
+        }
+
         internal static string ALERT_VERIFICATION_SENT {
             get {
                 return ResourceManager.GetString("ALERT_VERIFICATION_SENT", resourceCulture);
@@ -828,6 +852,12 @@ namespace CALDAZA.UI.Mobile {
             }
         }
 
+        internal static string PAYMENTACTIVITY_FAILED_TEXT {
+            get {
+                return ResourceManager.GetString("PAYMENTACTIVITY_FAILED_TEXT", resourceCulture);
+            }
+        }
+
         internal static string PAYMENTACTIVITY_FOOTERTEXT {
             get {
                 return ResourceManager.GetString("PAYMENTACTIVITY_FOOTERTEXT", resourceCulture);
@@ -909,6 +939,36 @@ namespace CALDAZA.UI.Mobile {
         internal static string LOGOUT_NOTIFICATION_TEXT {
             get {
                 return ResourceManager.GetString("LOGOUT_NOTIFICATION_TEXT", resourceCulture);
+            }
+        }
+
+        internal static string ALERT_MAIL_DELETE_FOREVER {
+            get {
+                return ResourceManager.GetString("ALERT_MAIL_DELETE_FOREVER", resourceCulture);
+            }
+        }
+
+        internal static string ALERT_MFA_PREFERENCES_SAVED {
+            get {
+                return ResourceManager.GetString("ALERT_MFA_PREFERENCES_SAVED", resourceCulture);
+            }
+        }
+
+        internal static string ALERT_SELECT_MAIL {
+            get {
+                return ResourceManager.GetString("ALERT_SELECT_MAIL", resourceCulture);
+            }
+        }
+
+        internal static string WORK_HISTORY_NO_DATA {
+            get {
+                return ResourceManager.GetString("WORK_HISTORY_NO_DATA", resourceCulture);
+            }
+        }
+
+        internal static string WORK_HISTORY_NO_FILTER_DATA {
+            get {
+                return ResourceManager.GetString("WORK_HISTORY_NO_FILTER_DATA", resourceCulture);
             }
         }
     }

@@ -188,6 +188,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
         }
 
         public ICommand MenuCommand { get; set; }
+        public ICommand HeaderCommand { get; set; }
         public ICommand MarkAsReadCommand { get; set; }
         public ICommand MarkAsUnReadCommand { get; set; }
 
@@ -202,6 +203,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
             NotificationList = new ObservableCollection<NotificationModel>();
 
             MenuCommand = new Command(OnMenuTap);
+            HeaderCommand = new Command(OnMenuTap);
 
             SelectAllCheckBox = new CheckBox();
             SelectAllCommand = new Command(UpdateAll);

@@ -1,7 +1,6 @@
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.PageModels.Announcement;
 using CALDAZA.UI.Mobile.PageModels.Payments;
-using CALDAZA.UI.Mobile.PageModels.Quotes;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

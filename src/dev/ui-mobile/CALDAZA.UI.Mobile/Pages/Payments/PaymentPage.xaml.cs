@@ -1,17 +1,13 @@
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Essentials;
 using CALDAZA.UI.Mobile.Converter;
-using CALDAZA.UI.Mobile.ViewModels;
 using UsingResxLocalization;
 
 namespace CALDAZA.UI.Mobile.Pages.Payments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentPage : ContentPage
     {
-        PaymentPageViewModel viewModel;
         int FlexSpace = 0;
         int DefaultPaymentMethod = 0;
 
@@ -20,13 +16,6 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         StackLayout Container;
         Grid ActivityContainer;
         Grid Activity;
-
-        public PaymentPage()
-        {
-            InitializeComponent();
-            viewModel = new PaymentPageViewModel();
-            BindingContext = this.viewModel;
-        }
 
         private void InitializeComponent()
         {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.Models;
 using CALDAZA.UI.Mobile.PageModels;
-using CALDAZA.UI.Mobile.PageModels.Account;
 using CALDAZA.UI.Mobile.PageModels.Payments;
 
 using Xamarin.Forms;

@@ -1,15 +1,12 @@
 using CALDAZA.UI.Mobile.Behaviors;
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.Converter;
-using CALDAZA.UI.Mobile.Helpers;
-using CALDAZA.UI.Mobile.Secure.Manager;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Settings
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChangePasswordPage : ContentPage
     {
         private Entry OldPasswordEntry;
@@ -540,35 +537,5 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
             };
         }
         #endregion
-
-        #region Announcements
-        private void SetupAnnouncementCarousel()
-        {
-            carousel = new Xamarin.Forms.CarouselView();
-            carousel.HorizontalOptions = LayoutOptions.FillAndExpand;
-            carousel.VerticalOptions = LayoutOptions.FillAndExpand;
-            carousel.VerticalOptions = LayoutOptions.FillAndExpand;
-            CarouselViewGesture.SetIsSupportScroll(carousel, false);
-            AnnouncementCarouselContainer.Children.Add(carousel);
-            carousel.ItemTemplate = new DataTemplate(() =>
-            {
-                CarouselLayout cl = new CarouselLayout();
-                return cl;
-            });
-            carousel.SetBinding(ItemsView.ItemsSourceProperty, new Binding("Announcements"));
-        }
-
-        public void LoadAnnouncementListing(IList<AnnouncementModel> models)
-        {
-            if (models == null || models.Count == 0)
-            {
-                return;
-            }
-            SetupAnnouncementCarousel();
-        } 
-        #endregion
-
-
-        SecurityMethod secureMethod = null;
     }
 }

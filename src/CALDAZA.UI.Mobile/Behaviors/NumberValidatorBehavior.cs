@@ -1,0 +1,46 @@
+using System.Text.RegularExpressions;
+using Xamarin.Forms;
+
+namespace CALDAZA.UI.Mobile.Behaviors
+{
+    /// <summary>
+    /// Keeps only digits in the entry's text; valid when some digit is there.
+    /// </summary>
+    public class NumberValidatorBehavior : Behavior<Entry>
+    {
+        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(NumberValidatorBehavior), false);
+        public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
+
+        public bool IsValid
+        {
+            get { return (bool)GetValue(IsValidProperty); }
+            private set { SetValue(IsValidPropertyKey, value); }
+        }
+
+        protected override void OnAttachedTo(Entry bindable)
+        {
+            base.OnAttachedTo(bindable);
+            bindable.TextChanged += HandleTextChanged;
+            this.Check(bindable);
+        }
+
+        void HandleTextChanged(object sender, TextChangedEventArgs e)
+        {
+            this.Check((Entry)sender);
+        }
+
+        private void Check(Entry entry)
+        {
+            var digits = Regex.Replace(entry.Text ?? string.Empty, "[^\\d]", "");
+            this.IsValid = digits.Length > 0;
+            if (entry.Text != null && entry.Text != digits)
+                entry.Text = digits;
+        }
+
+        protected override void OnDetachingFrom(Entry bindable)
+        {
+            bindable.TextChanged -= HandleTextChanged;
+            base.OnDetachingFrom(bindable);
+        }
+    }
+}

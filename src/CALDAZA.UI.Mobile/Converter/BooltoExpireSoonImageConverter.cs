@@ -1,0 +1,22 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace CALDAZA.UI.Mobile.Converter
+{
+    /// <summary>
+    /// Shows the card-expires-soon mark when the bound flag is true, no image otherwise.
+    /// </summary>
+    public class BooltoExpireSoonImageConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is bool b && b ? (ImageSource)ImageConstants.CardExpireSoonIcon : null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value != null;
+        }
+    }
+}

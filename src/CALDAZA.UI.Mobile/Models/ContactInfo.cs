@@ -1,0 +1,9 @@
+namespace CALDAZA.UI.Mobile.Models
+{
+    /// <summary>
+    /// The contact section of My Account.
+    /// </summary>
+    public class ContactInfo
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace CALDAZA.UI.Mobile.PageModels.Announcement
+{
+    /// <summary>
+    /// The areas of the app that show their own announcements.
+    /// </summary>
+    public enum AnnouncementArea
+    {
+        Eligibility,
+        Claims,
+        Pension,
+        Premiums,
+        Referrals
+    }
+}
