@@ -176,7 +176,7 @@ public sealed class Identity
 <p>Please sign in with your user name (your e-mail address) and password.</p>
 {(message == null ? "" : $"<p class=\"error\">{Res.Enc(message)}</p>")}
 <form method=""post"" action=""/identity/connect/authorize"">
-{hidden}<label>User name <input type=""text"" name=""Username"" value=""{Res.Enc(user)}""></label>
+{hidden}<label>User name <input type=""text"" name=""Username"" value=""{Res.Enc(user ?? Get("login_hint"))}""></label>
 <label>Password <input type=""password"" name=""Password""></label>
 <button type=""submit"">Sign In</button>
 </form>", "CALDAZA Sign In");

@@ -22,6 +22,8 @@ public sealed class Store
     public List<JsonObject> NotificationTypes { get; set; } = new();
     public List<JsonObject> EmailPreferenceTypes { get; set; } = new();
     public List<JsonObject> MailingPreferenceNotificationTypes { get; set; } = new();
+    /// <summary>The premium e-mail reminders the fund offers: a member without settings of their own has them all off.</summary>
+    public List<EmailNotificationSetting> EmailNotificationTypes { get; set; } = new();
     public List<JsonObject> FeedbackTypes { get; set; } = new();
     public List<JsonObject> Holidays { get; set; } = new();
     public List<JsonObject> FaqCategories { get; set; } = new();
@@ -215,7 +217,7 @@ public sealed class Store
         {
             s.StatementNumber, s.StatementDate, FormattedStatementDate = Dates.Us(s.StatementDate),
             s.PaymentDueDate, FormattedPaymentDueDate = Dates.Us(s.PaymentDueDate),
-            PaymentStatus = this.StatusOf(m, s),
+            PaymentStatus = this.StatusOf(m, s) is { Length: > 0 } status ? status : null, // open: no status
             PaymentDate = rec.HasValue && rec.Value >= DateTime.Today ? rec.Value : DateTime.MinValue,
             OneTimeScheduledDate = sched?.ScheduledDate ?? DateTime.MinValue,
             ScheduledDate = sched?.ScheduledDate ?? DateTime.MinValue,
@@ -279,7 +281,7 @@ public sealed class Member
     public bool Retiree { get; set; }
     public bool IsAdmin { get; set; }
     public List<string> PersonTypes { get; set; } = new();
-    public int SessionTimeout { get; set; } = 20;
+    public double SessionTimeout { get; set; } = 20;
     public string OpusEmail { get; set; }
     public string CellPhone { get; set; }
     public int? ParticipantEmpId { get; set; }

@@ -165,11 +165,12 @@ namespace Xamarin.Forms
             property.PropertyChanging?.Invoke(this, old, value);
             slot.Value = value;
             slot.HasValue = true;
-            this.OnPropertyChanged(property.PropertyName);
-            property.PropertyChanged?.Invoke(this, old, value);
+            // as in Xamarin.Forms, a two-way binding writes back before the change is announced
             if (source != ValueSource.Binding && slot.Binding != null
                 && (slot.Binding.Mode == BindingMode.TwoWay || slot.Binding.Mode == BindingMode.OneWayToSource))
                 slot.Binding.UpdateSource();
+            this.OnPropertyChanged(property.PropertyName);
+            property.PropertyChanged?.Invoke(this, old, value);
         }
 
         /// <summary>Back to the default value (a style taken back).</summary>

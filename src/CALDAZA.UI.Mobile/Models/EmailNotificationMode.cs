@@ -74,7 +74,8 @@ namespace CALDAZA.UI.Mobile.Models
         }
 
         /// <summary>
-        /// "Y" turns the reminder on (with its saved number of days), "N" turns it off.
+        /// "Y" turns the setting on, "N" turns it off; a reminder (3: payment due, 7: recurring payment) shows
+        /// its number of days while on, as the page's Switch_Toggled does.
         /// </summary>
         [JsonIgnore]
         public ICommand RadiobtnCommand { get; }
@@ -83,11 +84,11 @@ namespace CALDAZA.UI.Mobile.Models
         {
             bool isEnabled = obj?.ToString() == "Y";
             this.IsEnabled = isEnabled;
+            if (this.NotificationId != 3 && this.NotificationId != 7)
+                return;
             this.IsInputVisible = isEnabled;
             if (!isEnabled)
                 this.Days = string.Empty;
-            else if (string.IsNullOrEmpty(this.Days) && this.NotificationValue > 0)
-                this.Days = this.NotificationValue.ToString();
         }
 
         protected void OnPropertyChanged(string propertyName)

@@ -73,7 +73,14 @@ namespace CALDAZA.UI.Mobile.Utility
         {
             try
             {
-                return await this.CreateOidcClient().LoginAsync(new LoginRequest());
+                // The remembered user name (Forgot username) fills the sign-in form.
+                string userName = await new DataStorageService().Get_Value("cache");
+                var request = new LoginRequest();
+                if (!string.IsNullOrEmpty(userName))
+                {
+                    request.FrontChannelExtraParameters = new Dictionary<string, string> { { "login_hint", userName } };
+                }
+                return await this.CreateOidcClient().LoginAsync(request);
             }
             catch (OperationCanceledException)
             {
@@ -122,7 +129,7 @@ namespace CALDAZA.UI.Mobile.Utility
         /// </summary>
         public void ForceLogout(string message)
         {
-            if (this._isForcingLogout)
+            if (this._isForcingLogout || this.Session == null)
             {
                 return;
             }

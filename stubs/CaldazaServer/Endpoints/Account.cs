@@ -33,12 +33,12 @@ public static class Account
             return Res.True;
         });
 
-        // Change username from the signed-out side, step 1: who is this? (no 400 here: the app can't read it)
+        // Change username from the signed-out side, step 1: who is this? (no 400 here: the app can't read it; a 404 gets its "went wrong" alert)
         anon.MapPost("/Account/ValidateUser", async (HttpContext h) =>
         {
             var b = await Req.Body(h);
             var m = store.Identify(b.S("LastName"), b.D("DOB_DateTime"), b.S("SSN"));
-            return m?.UserName == null ? Res.Null : Res.Str(m.UserId);
+            return m?.UserName == null ? Results.NotFound() : Res.Str(m.UserId);
         });
 
         anon.MapPost("/Account/ValidateUserForForgotUserName", async (HttpContext h) =>
@@ -103,13 +103,36 @@ public static class Account
             var b = await Req.Body(h);
             var m = store.ByUserId(b.S("UserId"));
             var email = b.S("Email")?.Trim().ToLowerInvariant();
-            if (m == null || string.IsNullOrEmpty(email) || store.ByUserName(email) is { } other && other != m) return Res.Null;
+            // the app reads any answer it gets back as done: refusals are statuses it alerts on
+            if (m == null) return Results.NotFound();
+            if (string.IsNullOrEmpty(email) || store.ByUserName(email) is { } other && other != m) return Results.Conflict();
             var code = store.NewCode("email", m, 24 * 60, 8);
             code.Email = email;
             code.UpdateEmailInOPUS = b.B("UpdateEmailInOPUS");
             code.Extra = b.S("OPUSEmailId");
             api.Outbox.Send(email, "Verify your new CALDAZA username",
                 $"Hello {m.FullName},\n\nTo make {email} your username, open this link:\n{api.BaseUrl}account/verify-email?code={code.Value}\n\nVerification code: {code.Value} (valid 24 hours).");
+            return Res.True;
+        });
+
+        // Signed-in password change, with a one-time code when the member has multi-factor authentication.
+        auth.MapPost("/Account/ChangeUserPassword", async (HttpContext h) =>
+        {
+            var m = Api.Me(h);
+            var b = await Req.Body(h);
+            var pw = b?.S("NewPassword");
+            if (b?.S("OldPassword") != m.Password) return Res.Bad("InvalidOldPassword", "The old password is not correct.");
+            if (!Store.IsStrongPassword(pw))
+                return Res.Bad("PasswordRequirements", "The new password must be at least 8 characters long and contain an uppercase letter, a lowercase letter, a number and a special character.");
+            if (pw != b.S("ConfirmPassword")) return Res.Bad("PasswordMismatch", "The passwords do not match.");
+            if (pw == m.Password) return Res.Bad("SamePassword", "The new password must be different from your current password.");
+            if (m.Mfa != null)
+            {
+                if (string.IsNullOrWhiteSpace(b.S("VerificationCode"))) return Res.Bad("VerificationCodeRequired", "A verification code is required.");
+                if (Features.CheckOtp(store, m, "ChangePassword", b.S("MethodType"), b.S("VerificationCode")) is { } bad) return bad;
+            }
+            m.Password = pw;
+            api.Outbox.Send(m.UserName, "Your CALDAZA password was changed", $"Hello {m.FullName},\n\nYour password was changed. If you did not do this, call the Participant Services Center.");
             return Res.True;
         });
 

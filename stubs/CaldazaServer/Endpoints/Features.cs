@@ -87,6 +87,29 @@ public static class Features
             return Res.True;
         });
 
+        auth.MapPost("/TwoFA/SendOTP", async (HttpContext h) =>
+        {
+            var m = Api.Me(h);
+            var b = await Req.Body(h);
+            bool phone = b.I("MethodType") == 1;
+            var to = phone ? m.CellPhone : m.Email;
+            if (string.IsNullOrEmpty(to)) return Res.Bad("MethodNotAvailable", phone ? "No mobile phone number is on record." : "No email address is on record.");
+            var code = store.NewCode("otp:" + b.S("Feature"), m, 10);
+            code.Extra = phone ? "1" : "0";
+            api.Outbox.Send(to, phone ? "SMS from CALDAZA" : "Your CALDAZA verification code",
+                $"Your CALDAZA verification code is {code.Value}. It expires in 10 minutes. Do not share it.");
+            return Res.True;
+        });
+        auth.MapPost("/TwoFA/VerifyOTP", async (HttpContext h) =>
+        {
+            var m = Api.Me(h);
+            var b = await Req.Body(h);
+            var bad = CheckOtp(store, m, b.S("Feature"), b.S("MethodType"), b.S("VerificationCode"));
+            if (bad != null) return bad;
+            if (b.S("Feature") == "TwoFactorSetup" && m.Mfa is { } f) f[b.I("MethodType") == 1 ? "PhoneVerified" : "EmailVerified"] = true;
+            return Res.True;
+        });
+
         auth.MapGet("/Mailbox/UnreadCount", (HttpContext h) => Res.Raw(Api.Me(h).Mail.Count(x => !x.IsRead && !x.IsDeleted && !x.IsPurged).ToString()));
 
         auth.MapGet("/ContentLibrary/Document/{code}", (HttpContext h, string code) =>
@@ -94,5 +117,16 @@ public static class Features
             var d = store.Documents.FirstOrDefault(x => x.S("Code") == code);
             return d == null ? Res.Bad("DocumentNotFound", "The document is not available.") : Res.Pdf(h, d.S("FileName"), Site.Document(d));
         });
+    }
+
+    /// <summary>Checks (and uses up) the member's last one-time code of a feature; null when it is right.</summary>
+    public static IResult CheckOtp(Store store, Member m, string feature, string method, string value)
+    {
+        var code = store.Codes.FirstOrDefault(c => c.Purpose == "otp:" + feature && c.EmpId == m.EmpId);
+        if (code == null || code.Value != value?.Trim() || method != null && code.Extra != method)
+            return Res.Bad("InvalidVerificationCode", "The verification code is not valid.");
+        if (code.Expires < DateTime.Now) return Res.Bad("VerificationCodeExpired", "The verification code has expired. Tap resend to get a new one.");
+        store.Codes.Remove(code);
+        return null;
     }
 }

@@ -98,14 +98,17 @@ public static class Payment
             int.TryParse(h.Q("dayOfInterval"), out var days);
             var s = store.Current(m);
             if (s == null || store.StatusOf(m, s) == "Paid") return Res.Null;
-            var sched = store.ScheduledFor(m, s);
-            var payDay = s.PaymentDueDate.AddDays(-days);
+            // the new day misses the current statement when it has passed; a payment already scheduled for it
+            // (one-time, or when editing the existing setting's own) still pays it and is named
+            bool edit = h.Q("mode") == "Edit" && m.Recurring is { IsAutoPayEnrolled: true };
+            var rec = edit ? store.RecurringDate(m, s) : null;
+            DateTime? scheduled = store.ScheduledFor(m, s)?.ScheduledDate ?? (rec >= DateTime.Today ? rec : null);
             return Res.Ok(new
             {
-                ShowMessage = payDay < DateTime.Today || sched != null,
-                ScheduledDate = sched == null ? "NA" : Dates.Us(sched.ScheduledDate),
+                ShowMessage = s.PaymentDueDate.AddDays(-days) < DateTime.Today && (edit || scheduled == null),
+                ScheduledDate = scheduled == null ? "NA" : Dates.Us(scheduled.Value),
                 PaymentDueDate = Dates.Us(s.PaymentDueDate),
-                DayofPayInterval = days,
+                DayofPayInterval = edit ? m.Recurring.DayofPayInterval : days,
             });
         });
 
@@ -117,9 +120,11 @@ public static class Payment
             var amountType = b.S("AmountType");
             var interval = b.S("PayInterval");
             int day = b.I("DayofPayInterval");
-            if (pm == null || pm.IsExpired || !new[] { "annual_due", "amount_due", "minimum_due" }.Contains(amountType)
+            if (pm == null) return Res.Bad("PaymentMethodNotFound", "The payment account was not found.");
+            if (pm.IsExpired) return Res.Bad("PaymentMethodExpired", $"{pm.NickName} has expired. Choose another payment method.");
+            if (!new[] { "annual_due", "amount_due", "minimum_due" }.Contains(amountType)
                 || !(interval == "before_due" && day >= 0 && day <= 30 || interval == "monthly" && day >= 1 && day <= 30) || b.I("MaxNumPayments") < 1)
-                return Res.Null;
+                return Res.Bad("InvalidRecurringSetting", "The recurring payment setting is not valid.");
             var enrolled = b.S("EnrolledID");
             var r = !string.IsNullOrEmpty(enrolled) && m.Recurring?.EnrolledID == enrolled && m.Recurring.IsAutoPayEnrolled ? m.Recurring
                 : new Recurring { EnrolledID = "RE" + store.NextId(), StartDate = b.D("StartDate") ?? DateTime.Today };
@@ -165,7 +170,8 @@ public static class Payment
         {
             var m = Api.Me(h);
             var s = which == "oneTimePayment" ? store.Current(m) : Stmt(m, which);
-            return s == null ? Res.Null : Res.Ok(store.Due(m, s));
+            // no statement: an empty due (no StatementNumber), which the one-time page reads as "no pending due"
+            return s == null ? (which == "oneTimePayment" ? Res.Raw("{}") : Res.Null) : Res.Ok(store.Due(m, s));
         });
 
         auth.MapPost("/Payment/OneTimePayment", async (HttpContext h) =>
@@ -260,7 +266,7 @@ public static class Payment
                 {
                     "Payment Status" => list.Where(t => t.PaymentStatus == value),
                     "Payment Type" => list.Where(t => t.PaymentType == value),
-                    "Payment Date" => list.Where(t => (t.PaymentDate ?? t.ScheduledDate) >= from && (t.PaymentDate ?? t.ScheduledDate) <= to),
+                    "Payment Date" => list.Where(t => t.PaymentDate >= from && t.PaymentDate <= to),
                     _ => list,
                 };
                 title += $" ({by}: {value ?? Dates.Us(from) + " - " + Dates.Us(to)})";
@@ -270,7 +276,14 @@ public static class Payment
             return Res.Pdf(h, n == "NA" ? "Transaction.pdf" : $"Statement_{n}.pdf", Pdf.Make(title, new[] { $"Member: {m.FullName}   MPID: {m.MPID}", "" }.Concat(rows)));
         });
 
-        auth.MapGet("/Payment/EmailNotifications", (HttpContext h) => Res.Ok(Api.Me(h).EmailNotifications.OrderBy(e => e.DisplayOrder)));
+        auth.MapGet("/Payment/EmailNotifications", (HttpContext h) =>
+        {
+            var m = Api.Me(h);
+            if (m.EmailNotifications.Count == 0)
+                m.EmailNotifications.AddRange(store.EmailNotificationTypes.Select(t => new EmailNotificationSetting
+                    { NotificationId = t.NotificationId, Label = t.Label, DisplayOrder = t.DisplayOrder, MinDays = t.MinDays, MaxDays = t.MaxDays }));
+            return Res.Ok(m.EmailNotifications.OrderBy(e => e.DisplayOrder));
+        });
         auth.MapPost("/Payment/UpdateEmailNotifications", async (HttpContext h) =>
         {
             var m = Api.Me(h);

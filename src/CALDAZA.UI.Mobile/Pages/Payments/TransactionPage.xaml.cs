@@ -82,14 +82,14 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
                     });
                 });
 
-                // using on refresh the list
-                if (App.IsRefreshTranscationList)
-                {
-                    _localViewModal.GetPaymentActivityDetails();
-                }
-
                 // Set the Loaded back to false
                 _localViewModal.Loaded = false;
+            }
+
+            // using on refresh the list
+            if (App.IsRefreshTranscationList)
+            {
+                _localViewModal.GetPaymentActivityDetails();
             }
         }
 

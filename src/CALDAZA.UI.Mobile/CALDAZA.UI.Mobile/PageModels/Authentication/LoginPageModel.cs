@@ -134,6 +134,8 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
 
         public System.Windows.Input.ICommand TapForgotUsernameCommand { get; set; }
 
+        public System.Windows.Input.ICommand ChangeUsernameCommand { get; set; }
+
         public System.Windows.Input.ICommand RegisterCommand { get; set; }
 
         public System.Windows.Input.ICommand NeedHelpCommand { get; set; }
@@ -164,6 +166,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
             this.addressDetails = new Address();
             this.TapForgotCommand = new Command(OnTapForgot);
             this.TapForgotUsernameCommand = new Command(OnTapForgotUsername);
+            this.ChangeUsernameCommand = new Command(OnChangeUsername);
             this.RegisterCommand = new Command(OnRegister);
             this.NeedHelpCommand = new Command(OnNeedHelp);
             this.VerifyCodeCommand = new Command(OnVerify);
@@ -241,6 +244,14 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
             if (await VerifyMaintenance())
             {
                 App.Current.MainPage = new ForgotUsername();
+            }
+        }
+
+        private async void OnChangeUsername()
+        {
+            if (await VerifyMaintenance())
+            {
+                App.Current.MainPage = new ChangeUsername();
             }
         }
 
@@ -577,6 +588,8 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
             CaldazaResponseMessage getAppVersionResponse = await CaldazaServiceHandler.HttpClientJsonBodyPostAsync(JsonConvert.SerializeObject(appVersion), "/Version/VerifyAppVersion");
             if (getAppVersionResponse != null)
             {
+                if (getAppVersionResponse.HttpResponseMessage.StatusCode == System.Net.HttpStatusCode.BadRequest)
+                    ErrorHandler.HandleBadRequest(getAppVersionResponse.HttpResponseMessage, "");
                 IsBusy = false;
             }
             else

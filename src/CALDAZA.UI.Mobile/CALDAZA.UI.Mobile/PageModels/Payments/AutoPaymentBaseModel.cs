@@ -1365,6 +1365,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                 SelectedIntervalOption = IntervalMonth;
 
             }
+            SelectedPaymentInterval = DetailPaymentInterval;
             OnPropertyChanged(nameof(DetailPaymentInterval));
         }
 

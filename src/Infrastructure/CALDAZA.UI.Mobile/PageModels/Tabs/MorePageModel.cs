@@ -307,6 +307,9 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
                     NavigationPage.SetHasNavigationBar(contactPage, false);
                     Navigation.PushAsync(contactPage, false);
                     break;
+                case "Forms":
+                    OnMenuTap(obj.MenuName);
+                    break;
                 case "Disclaimer":
                     DisclaimerPage disclaimerPage = new DisclaimerPage();
                     NavigationPage.SetHasNavigationBar(disclaimerPage, false);
@@ -442,10 +445,12 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
                 MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.IcEmailNotification, MenuName = "Communication Preferences", isShowline = true, isShowSperator = false });
             }
             MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.IdCard, MenuName = "Benefit ID Card", isShowline = true, isShowSperator = false });
+            MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.MyAccountPagePDFIcon, MenuName = "Forms", isShowline = true, isShowSperator = false });
             MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.ViewFullSite, MenuName = "Visit Full Site", isShowline = false, isShowSperator = true });
             MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.Help, MenuName = "Help", isShowline = true, isShowSperator = false });
             MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.FAQ, MenuName = "FAQ", isShowline = true, isShowSperator = false });
             MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.Feedback, MenuName = "Feedback", isShowline = true, isShowSperator = false });
+            MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.InfoIcon, MenuName = "Contact Us", isShowline = true, isShowSperator = false });
             MorePageSource.Add(new MoreMenuModel() { MenuIcon = ImageConstants.Disclaimer, MenuName = "Disclaimer", isShowline = false, isShowSperator = false });
         }
         async Task GetMFASettingsPageAccessible()

@@ -227,7 +227,6 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
 
             var makePaymentButton = new Button { Text = "Make Payment" };
             Grid.SetColumn(makePaymentButton, 1);
-            makePaymentButton.IsEnabled = false;
             makePaymentButton.Style = (Style)FindResource("PrimaryButtonBlue");
             makePaymentButton.SetBinding(Button.CommandProperty, "OneTimePaymentCommand");
             makePaymentButton.CommandParameter = "Make Payment";
