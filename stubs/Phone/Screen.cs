@@ -99,9 +99,18 @@ sealed class ScreenWriter(Phone phone)
         if (!Visible(e) || !top && Interactive(e)) return texts;
         if (e is Label l && LabelText(l) is { Length: > 0 } t) texts.Add(t);
         else if (e is Label) { }
+        else if (!top && Marker(e) is { } mark) texts.Add(mark);
         else foreach (var c in Children(e)) texts.AddRange(Texts(c, false));
         return texts;
     }
+
+    /// <summary>A state mark inside a touchable element, as a user sees it: an image or a coloured bar named by its AutomationId.</summary>
+    static string Marker(Element e) => string.IsNullOrEmpty(e.AutomationId) ? null : e switch
+    {
+        Image => $"({ImageName(e)})",
+        BoxView { BackgroundColor: { IsDefault: false, A: > 0 } } => $"({e.AutomationId})",
+        _ => null,
+    };
 
     static string ImageName(Element e) => e switch
     {

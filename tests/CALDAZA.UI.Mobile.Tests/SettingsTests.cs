@@ -76,6 +76,16 @@ public class SettingsTests : PhoneTest
     }
 
     [Fact]
+    public async Task ADependentChoosesEmailTopicsWithoutPremiumReminders()
+    {
+        var screen = await this.Open(Leo, "More", "Communication Preferences");
+        Assert.DoesNotContain("Premiums", screen);
+        screen = this.Run($"tap {Num(screen, "Eligibility changes", "\"Yes\"")}", $"tap {Last(screen, "button \"Save\"")}");
+        this.Alert(screen, "Updated successfully");
+        Assert.Equal(new[] { 1, 4 }, this.Store.ByUserName(Leo).EmailPreferences.Order());
+    }
+
+    [Fact]
     public async Task ReminderDaysAndTheDocumentChoiceAreChecked()
     {
         var sam = this.Store.ByUserName(Sam);

@@ -11,7 +11,6 @@ namespace CALDAZA.UI.Mobile.Models
     /// </summary>
     public class NotificationModel : INotifyPropertyChanged
     {
-        private const string PAY_PREMIUM_URL = "https://billing.example/ebilling/nonAuth/login.action";
         private bool _isRead;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -62,7 +61,7 @@ namespace CALDAZA.UI.Mobile.Models
 
         private void OnGo()
         {
-            WebviewWithXaml webView = new WebviewWithXaml(PAY_PREMIUM_URL, "Pay Premium");
+            WebviewWithXaml webView = new WebviewWithXaml(ApplicationConfig.WebHomeUrl + "billing/PayPremium.html", "Pay Premium");
             NavigationPage.SetHasNavigationBar(webView, false);
             Application.Current.MainPage.Navigation.PushAsync(webView, false);
         }

@@ -41,8 +41,8 @@ public static class Health
             var e = (JsonObject)m.Eligibility.DeepClone();
             var deps = new JsonArray(store.Family(m).Where(d => d.PersonTypes.Contains("Dependent")).Select(d => (JsonNode)new JsonObject
             {
-                ["FullName"] = d.FullName, ["DependentStatusName"] = d.Relationship, ["EmpId"] = d.EmpId,
-                ["IsEligible"] = d.Eligibility?["IsEligible"]?.GetValue<bool>() ?? false,
+                ["FullName"] = d.FullName, ["EmpId"] = d.EmpId, ["IsEligible"] = d.Eligibility?["IsEligible"]?.GetValue<bool>() ?? false,
+                ["DependentStatusName"] = d.Eligibility?["IsEligible"]?.GetValue<bool>() == true ? "Eligible" : "Ineligible",
                 ["InEligibilityReason"] = d.Eligibility?["InEligibilityReason"]?.ToString() ?? "",
             }).ToArray());
             e["Dependants"] = deps;
@@ -106,7 +106,8 @@ public static class Health
         {
             var m = Api.Me(h);
             var ids = (await Req.Body(h) as JsonArray ?? new JsonArray()).Select(c => c.S("BenefitIdCardId")).ToHashSet();
-            var cards = m.BenefitIdCards.Where(c => ids.Contains(c.S("BenefitIdCardId")) && !c.B("IsEnrolledInMA")).ToList();
+            // No card chosen (a dependant or beneficiary downloads directly): all of the member's cards.
+            var cards = m.BenefitIdCards.Where(c => (ids.Count == 0 || ids.Contains(c.S("BenefitIdCardId"))) && !c.B("IsEnrolledInMA")).ToList();
             if (cards.Count == 0) return Res.Bad("BenefitIdCard", "Select at least one card.");
             return Res.Pdf(h, "BenefitIDCard.pdf", Pdf.Make("Benefit ID Card", cards.SelectMany(c => new[]
             {

@@ -28,7 +28,7 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
                 isNavigated = true;
             }
             mailMessage = _mailMessage;
-            lblMailDate.Text = string.Format("{0:dd-MMM-yyyy h:mm tt}", _mailMessage.MailDate.ToString());
+            lblMailDate.Text = string.Format("{0:dd-MMM-yyyy h:mm tt}", _mailMessage.MailDate);
             lblMailSubject.Text = _mailMessage.MailSubject.ToString();
             isHighImportance.IsVisible = _mailMessage.IsHighImportance;
             htmlMailBody.Html = _mailMessage.MailBody;

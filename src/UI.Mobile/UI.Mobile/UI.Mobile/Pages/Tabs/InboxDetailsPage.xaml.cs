@@ -29,7 +29,7 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
                 isNavigated = true;
             }
             this.mailMessage = _mailMessage;
-            lblMailDate.Text = string.Format("{0:dd-MMM-yyyy h:mm tt}", _mailMessage.MailDate.ToString());
+            lblMailDate.Text = string.Format("{0:dd-MMM-yyyy h:mm tt}", _mailMessage.MailDate);
             lblMailSubject.Text = _mailMessage.MailSubject.ToString();
             isHighImportance.IsVisible = _mailMessage.IsHighImportance;
             htmlMailBody.Html = _mailMessage.MailBody;
@@ -47,7 +47,7 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         {
             base.OnAppearing();
          
-            if (!_localViewModel.Loaded)
+            if (!detailPageModel.Loaded)
                 return;
 
             
@@ -89,7 +89,7 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
 
             });
 
-            _localViewModel.Loaded = false;
+            detailPageModel.Loaded = false;
 
         }
 
