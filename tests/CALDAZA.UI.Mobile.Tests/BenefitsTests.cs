@@ -51,7 +51,8 @@ public class BenefitsTests : PhoneTest
         Assert.Contains("Confirm your dependents", screen);
         Assert.Contains("Notice 1 of 2", screen);
         screen = this.Run("tap \"Next\"");
-        Assert.Contains("Update your beneficiary\n  Check your beneficiary form.\n  [14] button \"Previous\"\n  Notice 2 of 2", screen);
+        Assert.Contains("Update your beneficiary\n  Check your beneficiary form.", screen);
+        Assert.Contains("Notice 2 of 2", screen);
         screen = this.Run("tap \"Acknowledge\"");
         Assert.Equal(new[] { 103 }, this.Me(Sam).AcknowledgedNotifications);
         Assert.Contains("Confirm your dependents", screen);
@@ -74,8 +75,12 @@ public class BenefitsTests : PhoneTest
     [Fact]
     public async Task EligibilityShowsTheMemberTheDependantsAndTheQualifyingPeriod()
     {
+        this.Me(Maria).Statements.Add(new Statement { StatementNumber = "700101-0000", PaymentDueDate = DateTime.Today.AddDays(-10), MinimumPaymentDue = 90 });
         var screen = await this.Open(Maria, "Eligibility");
         Assert.StartsWith("== EligibilityPage", screen);
+        Assert.Contains("Missing Premium Payment", screen);
+        screen = this.Run("tap \"Close\"");
+        Assert.DoesNotContain("Missing Premium Payment", screen);
         Assert.Contains("ELIGIBILITY STATUS\n  ELIGIBLE\n  Medical:\n  Covered", screen);
         Assert.Contains("Dental:\n  Covered", screen);
         Assert.Matches(@"row: Leo Testa \|[^\n]*\n    \[\d+\] link ""Eligible""", screen);
@@ -165,7 +170,7 @@ public class BenefitsTests : PhoneTest
     {
         var screen = await this.Open(Maria, "Health");
         Assert.StartsWith("== HealthPage", screen);
-        Assert.Contains("row: Claims\n  [5] row: Referrals\n  [6] row: MP3 Network", screen);
+        Assert.Equal("Claims|Referrals|MP3 Network", string.Join("|", Regex.Matches(screen, @"\] row: (.+)").Select(m => m.Groups[1].Value)));
         screen = this.Run("tap \"MP3 Network\"");
         Assert.StartsWith("== MP3NetworkPage", screen);
         Assert.Contains(Text("MP3_NETWORK_MP3_SERVICE_DETAILS"), screen);
@@ -202,7 +207,7 @@ public class BenefitsTests : PhoneTest
     public async Task TheBenefitIdCardOfTheChosenPeopleIsDownloaded()
     {
         var screen = await this.Open(Maria, "More", "Benefit ID Card");
-        Assert.Contains("Benefit Id Card\n  [15] row: Maria Testa", screen);
+        Assert.Contains("Benefit Id Card", screen);
         screen = this.Run($"tap {Num(screen, "row: Maria Testa") + 1}", $"tap {Num(screen, "row: Leo Testa") + 1}", "tap \"Download\"");
         Assert.Contains("* downloaded", screen);
         var card = this.Download("BenefitIDCard.pdf");
