@@ -104,11 +104,11 @@ sealed class ScreenWriter(Phone phone)
         return texts;
     }
 
-    /// <summary>A state mark inside a touchable element, as a user sees it: an image or a coloured bar named by its AutomationId.</summary>
-    static string Marker(Element e) => string.IsNullOrEmpty(e.AutomationId) ? null : e switch
+    /// <summary>A state mark inside a touchable element, as a user sees it: an image by its file name (a radio button, a check box, an icon), or a coloured bar named by its AutomationId.</summary>
+    static string Marker(Element e) => e switch
     {
-        Image => $"({ImageName(e)})",
-        BoxView { BackgroundColor: { IsDefault: false, A: > 0 } } => $"({e.AutomationId})",
+        Image when ImageName(e) is { Length: > 0 } name => $"({name})",
+        BoxView { BackgroundColor: { IsDefault: false, A: > 0 } } when !string.IsNullOrEmpty(e.AutomationId) => $"({e.AutomationId})",
         _ => null,
     };
 

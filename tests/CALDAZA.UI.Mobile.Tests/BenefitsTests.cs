@@ -61,7 +61,7 @@ public class BenefitsTests : PhoneTest
         Assert.Equal(new[] { 101 }, this.Me(Sam).DisabledNotifications);
         Assert.DoesNotContain("button \"Acknowledge\"", screen);
 
-        Assert.Contains("link \"Announcements (4)\"", screen);
+        Assert.Contains("link \"Announcements (4) (downarrowwhite)\"", screen);
         screen = this.Run("tap \"Office closure\"");
         Assert.Contains("Announcement Message\n  The fund office is closed on", screen);
         screen = this.Run($"tap {Num(screen, "link \"OK\"")}");
@@ -170,7 +170,7 @@ public class BenefitsTests : PhoneTest
     {
         var screen = await this.Open(Maria, "Health");
         Assert.StartsWith("== HealthPage", screen);
-        Assert.Equal("Claims|Referrals|MP3 Network", string.Join("|", Regex.Matches(screen, @"\] row: (.+)").Select(m => m.Groups[1].Value)));
+        Assert.Equal("Claims|Referrals|MP3 Network", string.Join("|", Regex.Matches(screen, @"\] row: \(\w+\) \| (.+) \| \(rightarrow\)").Select(m => m.Groups[1].Value)));
         screen = this.Run("tap \"MP3 Network\"");
         Assert.StartsWith("== MP3NetworkPage", screen);
         Assert.Contains(Text("MP3_NETWORK_MP3_SERVICE_DETAILS"), screen);
@@ -290,7 +290,7 @@ public class BenefitsTests : PhoneTest
     {
         this.Store.Config("SHOW_MP3_MENU").CurrentSetting = $"{{\"referral\":{referral.ToString().ToLower()},\"mp3network\":{mp3.ToString().ToLower()}}}";
         var screen = await this.Open(Maria, "Health");
-        Assert.Equal(entries, string.Join("|", Regex.Matches(screen, @"\] row: (.+)").Select(m => m.Groups[1].Value)));
+        Assert.Equal(entries, string.Join("|", Regex.Matches(screen, @"\] row: \(\w+\) \| (.+) \| \(rightarrow\)").Select(m => m.Groups[1].Value)));
     }
 
     [Theory]

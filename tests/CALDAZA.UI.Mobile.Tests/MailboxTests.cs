@@ -142,7 +142,7 @@ public class MailboxTests : PhoneTest
         var screen = await this.Open(Ruth, "Mailbox");
         Assert.Equal("3", Badge(screen));
         screen = this.Run($"pick \"Arrange by\" {arrangeBy}");
-        var shown = Regex.Matches(screen, "link \"([^\"]+ \\(\\d+\\))\"").Select(m => m.Groups[1].Value).Where(g => !g.StartsWith("Announcements"));
+        var shown = Regex.Matches(screen, "link \"([^\"]+ \\(\\d+\\)) \\(\\w+\\)\"").Select(m => m.Groups[1].Value).Where(g => !g.StartsWith("Announcements"));
         Assert.Equal(groups, string.Join("|", shown));
         var rows = Regex.Matches(screen, "row: [^|]+\\| (Message \\d)").Select(m => m.Groups[1].Value).ToList();
         Assert.Equal(6, rows.Count);

@@ -83,7 +83,7 @@ public class PaymentMethodTests : PhoneTest
         this.Run("tap \"Harbor Checking\"", "tap \"Delete Account\"");
         Assert.StartsWith("== PaymentSettingDeletePage", this.Run("answer \"Yes\""));
         this.Run("tap \"Payment Method\"");
-        Assert.Contains("link \"Payment Method Visa Everyday\"", this.Run("tap \"Visa Everyday\""));
+        Assert.Contains("link \"Payment Method Visa Everyday (rightarrow)\"", this.Run("tap \"Visa Everyday\""));
         var screen = this.Run("tap \"Ok\"");
         Assert.Equal("Harbor Checking account has been deleted successfully. Your recurring setting and the scheduled payment has been updated successfully.", Alert(screen));
         Assert.DoesNotContain("Harbor Checking", this.Run("answer \"OK\""));
@@ -132,7 +132,7 @@ public class PaymentMethodTests : PhoneTest
         var screen = this.Fill(Card + "|Nickname for this account=Sam Visa");
         Assert.StartsWith("== PaymentPage", screen);
         Assert.Equal("Account successfully added", Alert(screen));
-        Assert.Contains("link \"Payment Method Sam Visa\"", screen);
+        Assert.Contains("link \"Payment Method Sam Visa (rightarrow)\"", screen);
         Assert.Equal(new[] { "Reyes Savings", "Sam Visa" }, this.Methods(sam).Select(p => p.NickName));
     }
 
@@ -156,9 +156,9 @@ public class PaymentMethodTests : PhoneTest
     public async Task ExpiredAndExpiringCardsAreFlaggedWithTheirReason()
     {
         var screen = await this.OpenSettings();
-        Assert.Matches(@"row: Visa Everyday\n.*\n    \[\d+\] link \(cardexpiresoonicon\)", screen);
-        Assert.Matches(@"row: Old MasterCard\n    \[\d+\] link \(cardexpiredicon\)", screen);
-        Assert.DoesNotMatch(@"row: Harbor Checking\n.*\n.*card", screen);
+        Assert.Matches(@"row: Visa Everyday[^\n]*\n.*\n    \[\d+\] link \(cardexpiresoonicon\)", screen);
+        Assert.Matches(@"row: Old MasterCard[^\n]*\n    \[\d+\] link \(cardexpiredicon\)", screen);
+        Assert.DoesNotMatch(@"row: Harbor Checking[^\n]*\n.*\n.*card", screen);
         Assert.Equal(Text("ALERT_CREDIT_CARD_EXPIRED_REASON"), Alert(this.Run($"tap {N(screen, "link (cardexpiredicon)")}")));
         this.Run("answer \"OK\"");
         Assert.Equal(Text("ALERT_CREDIT_CARD_EXPIRES_SOON_REASON"), Alert(this.Run($"tap {N(screen, "link (cardexpiresoonicon)")}")));

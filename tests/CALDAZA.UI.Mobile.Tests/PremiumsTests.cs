@@ -40,13 +40,13 @@ public class PremiumsTests : PhoneTest
     public async Task AOneTimePaymentMadeTodayShowsItsTransactionAndReceipt()
     {
         var screen = await this.Open(Sam, "Make One-Time Payment");
-        Assert.Contains($"link \"Payment Date {Us(Today)}\"", screen);
+        Assert.Contains($"link \"Payment Date {Us(Today)} (rightarrow)\"", screen);
         Assert.Contains("button \"Make Payment\" (disabled)", screen);
         Assert.StartsWith("== PaymentMethodPage", this.Run("tap \"Payment Method\""));
         this.Run("tap \"Reyes Savings\"", "tap \"Payment Amount\"");
         Assert.Contains("Disclaimer", this.Run("tap \"Annual Payment\""));
         screen = this.Run("tap \"Choose annual payment\"");
-        Assert.Contains("link \"Payment Amount $1,500.00\"", screen);
+        Assert.Contains("link \"Payment Amount $1,500.00 (rightarrow)\"", screen);
         screen = this.Run("tap \"Make Payment\"");
         Assert.StartsWith("== PaymentReviewPage", screen);
         Assert.Contains("Reyes Savings\n  Payment Amount\n  $1,500.00", screen);
@@ -97,7 +97,7 @@ public class PremiumsTests : PhoneTest
         this.Run("tap \"Print\"");
         Assert.Contains("700101-0004  One-Time  Scheduled", this.Download("Statement_700101-0004.pdf"));
         screen = this.Run("tap \"Edit\"");
-        Assert.Contains("link \"Payment Method Harbor Checking\"", screen);
+        Assert.Contains("link \"Payment Method Harbor Checking (rightarrow)\"", screen);
         this.Run("tap \"Payment Date\"", $"date 5 {Iso(Today.AddDays(2))}", "tap \"Done\"", "tap \"Payment Method\"", "tap \"Visa Everyday\"");
         Assert.StartsWith("== PaymentReviewPage", this.Run("tap \"Make Payment\""));
         Assert.Contains($"Scheduled Payment Date\n  {Us(Today.AddDays(2))}", this.Run("tap \"Confirm\""));
@@ -144,8 +144,8 @@ public class PremiumsTests : PhoneTest
     }
 
     [Theory]
-    [InlineData(0, 1500, "Annual Payment $1,500.00|Total Amount Due $125.00|Minimum Amount Due $125.00")]
-    [InlineData(100, 1500, "Annual Payment $1,400.00|Total Amount Due $25.00|Minimum Amount Due $25.00")]
+    [InlineData(0, 1500, "Annual Payment $1,500.00 (rightarrow)|Total Amount Due $125.00|Minimum Amount Due $125.00")]
+    [InlineData(100, 1500, "Annual Payment $1,400.00 (rightarrow)|Total Amount Due $25.00|Minimum Amount Due $25.00")]
     [InlineData(0, 0, "Total Amount Due $125.00|Minimum Amount Due $125.00")]
     public async Task TheAmountsOfferedAreWhatIsStillDue(int paid, int annual, string offered)
     {
@@ -166,7 +166,7 @@ public class PremiumsTests : PhoneTest
         var screen = await this.Open(Sam, "Make One-Time Payment");
         Assert.Contains("button \"Make Payment\" (disabled)", screen);
         screen = this.Run("tap \"Payment Amount\"", "tap \"Total Amount Due\"");
-        Assert.Contains("link \"Payment Amount $125.00\"", screen);
+        Assert.Contains("link \"Payment Amount $125.00 (rightarrow)\"", screen);
         Assert.Contains($"button \"Make Payment\"{afterAmount}\n", screen);
     }
 
@@ -179,7 +179,7 @@ public class PremiumsTests : PhoneTest
         this.Run("tap \"Payment Date\"");
         Assert.Contains($"date: {Us(Today)}", this.Run($"date 5 {Iso(Today.AddDays(-3))}"));
         Assert.Contains($"date: {Us(latest)}", this.Run($"date 5 {Iso(latest.AddDays(20))}"));
-        Assert.Contains($"link \"Payment Date {Us(latest)}\"", this.Run("tap \"Done\""));
+        Assert.Contains($"link \"Payment Date {Us(latest)} (rightarrow)\"", this.Run("tap \"Done\""));
         this.Run("tap \"Payment Amount\"", "tap \"Minimum Amount Due\"", "tap \"Make Payment\"");
         var screen = this.Run("tap \"Confirm\"");
         Assert.Contains("Payment Scheduled!", screen);

@@ -93,8 +93,8 @@ public class RecurringTests : PhoneTest
         Assert.StartsWith("== AutoPaymentDetail", screen);
         foreach (var shown in new[] { "5 Days Before Due Date", "Harbor Checking", "Until Cancelled", "Total Amount Due" }) Assert.Contains(shown, screen);
         screen = this.Run("tap \"Edit\"");
-        Assert.Contains("link \"Payment Method Harbor Checking\"", screen);
-        Assert.Contains("link \"Payment Interval 5 Days Before Due Date\"", screen);
+        Assert.Contains("link \"Payment Method Harbor Checking (rightarrow)\"", screen);
+        Assert.Contains("link \"Payment Interval 5 Days Before Due Date (rightarrow)\"", screen);
         screen = this.Run("tap \"Payment Amount Type\"", "tap \"Minimum Amount Due\"");
         Assert.Contains("will affect the currently scheduled payment", screen);
         Assert.False(Enabled(screen, "Schedule"));
@@ -195,7 +195,7 @@ public class RecurringTests : PhoneTest
         await this.OpenRecurring(Sam);
         var screen = this.PeriodPage(choice, payments);
         Assert.Equal(shown != null, Enabled(screen, "Done"));
-        if (shown != null) Assert.Contains($"link \"Effective Period {shown}\"", this.Run("tap \"Done\""));
+        if (shown != null) Assert.Contains($"link \"Effective Period {shown} (rightarrow)\"", this.Run("tap \"Done\""));
     }
 
     // Cancelling asks more strongly when payments are tied to the setting; "No" keeps the enrollment.

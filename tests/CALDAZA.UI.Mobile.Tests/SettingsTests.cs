@@ -45,11 +45,11 @@ public class SettingsTests : PhoneTest
         var sam = this.Store.ByUserName(Sam);
         var screen = await this.Open(Sam, "Communication Preferences");
         Assert.StartsWith("== EmailNotificationAlert", screen);
-        screen = this.Run("tap \"Electronic\"", $"tap {Num(screen, "link \"Paper\"", "button \"Save\"")}");
+        screen = this.Run("tap \"Electronic\"", $"tap {Num(screen, ") Paper\"", "button \"Save\"")}");
         this.Alert(screen, "Medical claims - explanation of benefits saved successfully");
         Assert.True(sam.MailingDeliveryPreferences.Single().IsElectronicDelivery);
 
-        screen = this.Run($"tap {Num(screen, "Fund news and newsletters", "\"No\"")}", $"tap {Num(screen, "until my payment is due", "\"Yes\"")}");
+        screen = this.Run($"tap {Num(screen, "Fund news and newsletters", " No\"")}", $"tap {Num(screen, "until my payment is due", " Yes\"")}");
         screen = this.Run($"type {Num(screen, "until my payment is due", "entry \"Days\"")} 14", $"tap {Last(screen, "button \"Save\"")}");
         this.Alert(screen, "Updated successfully");
         Assert.Equal(new[] { 2, 3, 4 }, sam.EmailPreferences.Order());
@@ -59,6 +59,7 @@ public class SettingsTests : PhoneTest
 
         screen = this.Run("tap \"< Back\"", "tap \"Communication Preferences\"");
         Assert.Contains("entry \"Days\": 14", screen);
+        Assert.Contains("link \"(radiobuttonselected) Electronic\"", screen);
     }
 
     [Theory]
@@ -80,7 +81,7 @@ public class SettingsTests : PhoneTest
     {
         var screen = await this.Open(Leo, "More", "Communication Preferences");
         Assert.DoesNotContain("Premiums", screen);
-        screen = this.Run($"tap {Num(screen, "Eligibility changes", "\"Yes\"")}", $"tap {Last(screen, "button \"Save\"")}");
+        screen = this.Run($"tap {Num(screen, "Eligibility changes", " Yes\"")}", $"tap {Last(screen, "button \"Save\"")}");
         this.Alert(screen, "Updated successfully");
         Assert.Equal(new[] { 1, 4 }, this.Store.ByUserName(Leo).EmailPreferences.Order());
     }
@@ -92,17 +93,17 @@ public class SettingsTests : PhoneTest
         sam.MailingDeliveryPreferences.Clear();
         var before = System.Text.Json.JsonSerializer.Serialize(sam.EmailNotifications);
         var screen = await this.Open(Sam, "Communication Preferences");
-        screen = this.Alert(this.Run($"tap {Num(screen, "link \"Paper\"", "button \"Save\"")}"), "Document mailing preference is required");
-        screen = this.Alert(this.Run($"tap {Num(screen, "When my payment is received", "\"No\"")}", $"tap {Last(screen, "button \"Save\"")}"),
+        screen = this.Alert(this.Run($"tap {Num(screen, ") Paper\"", "button \"Save\"")}"), "Document mailing preference is required");
+        screen = this.Alert(this.Run($"tap {Num(screen, "When my payment is received", " No\"")}", $"tap {Last(screen, "button \"Save\"")}"),
             "Select atleast one option");
-        screen = this.Run($"tap {Num(screen, "until my payment is due", "\"Yes\"")}");
+        screen = this.Run($"tap {Num(screen, "until my payment is due", " Yes\"")}");
         foreach (var (days, message) in new[] { ("", "\"Number of days until my payment is due\" is required"),
             ("76", "between 1 to 75 days"), ("0", "between 1 to 75 days") })
         {
             if (days != "") screen = this.Run($"type {Num(screen, "until my payment is due", "entry")} {days}");
             screen = this.Alert(this.Run($"tap {Last(screen, "button \"Save\"")}"), message);
         }
-        screen = this.Run($"type {Num(screen, "until my payment is due", "entry")} 10", $"tap {Num(screen, "recurring payment", "\"Yes\"")}");
+        screen = this.Run($"type {Num(screen, "until my payment is due", "entry")} 10", $"tap {Num(screen, "recurring payment", " Yes\"")}");
         screen = this.Alert(this.Run($"tap {Last(screen, "button \"Save\"")}"), "\"Number of days until my recurring payment will be processed\" is required");
         screen = this.Run($"type {Num(screen, "recurring payment", "entry")} 31");
         this.Alert(this.Run($"tap {Last(screen, "button \"Save\"")}"), "between 1 to 30 days");

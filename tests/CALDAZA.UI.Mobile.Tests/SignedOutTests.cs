@@ -33,7 +33,7 @@ public class SignedOutTests : PhoneTest
         Assert.Contains("\"ssnEntry\": 900-11-1008", this.Run("type \"ssnEntry\" 900111008"));
         Assert.StartsWith("== SignupEmail", this.Run("tap \"Next\""));
         screen = this.Run("type \"UsernameEntry\" Oliver.B@Example.com", "tap \"Next\"");
-        Assert.Contains($"link \"{Oliver}\"", screen);
+        Assert.Contains($"link \"(radiobuttonchecked) {Oliver}\"", screen);
         screen = this.Run("tap \"oliver.b@example.com\"", "tap \"Continue\"");
         Assert.Contains(string.Format(Text("ALERT_VERIFICATION_SENT"), "30"), screen);
         Assert.Contains("\"mailEntry\": oliver.b@example.com", this.Run("answer \"OK\""));
@@ -172,11 +172,11 @@ public class SignedOutTests : PhoneTest
         var questions = this.Store.NeedHelp.Select(q => (Q: q["Question"].ToString(), A: q["Answer"].ToString())).ToList();
         await this.Start();
         var screen = this.Run("tap \"Need Help?\"");
-        Assert.All(questions, q => Assert.Contains($"link \"{q.Q}\"", screen));
+        Assert.All(questions, q => Assert.Contains($"link \"{q.Q} (faqplusicon)\"", screen));
         Assert.DoesNotContain(questions[0].A, screen);
-        Assert.Contains($"{questions[^1].Q} {questions[^1].A}", this.Run($"tap \"{questions[^1].Q}\""));
+        Assert.Contains($"{questions[^1].Q} (faqminusicon) {questions[^1].A}", this.Run($"tap \"{questions[^1].Q}\""));
         screen = this.Run($"tap \"{questions[0].Q}\"");
-        Assert.Contains($"{questions[0].Q} {questions[0].A}", screen);
+        Assert.Contains($"{questions[0].Q} (faqminusicon) {questions[0].A}", screen);
         Assert.DoesNotContain(questions[^1].A, screen);
         screen = this.Run("type \"Search\" PASSWORD");
         var hits = questions.Where(q => (q.Q + q.A).Contains("password", StringComparison.OrdinalIgnoreCase)).ToList();
