@@ -4,19 +4,10 @@ using Xamarin.Forms;
 namespace CALDAZA.UI.Mobile.Behaviors
 {
     /// <summary>
-    /// Keeps only digits in the entry's text; valid when some digit is there.
+    /// Keeps only digits in the entry's text.
     /// </summary>
     public class NumberValidatorBehavior : Behavior<Entry>
     {
-        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(NumberValidatorBehavior), false);
-        public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
-
-        public bool IsValid
-        {
-            get { return (bool)GetValue(IsValidProperty); }
-            private set { SetValue(IsValidPropertyKey, value); }
-        }
-
         protected override void OnAttachedTo(Entry bindable)
         {
             base.OnAttachedTo(bindable);
@@ -32,7 +23,6 @@ namespace CALDAZA.UI.Mobile.Behaviors
         private void Check(Entry entry)
         {
             var digits = Regex.Replace(entry.Text ?? string.Empty, "[^\\d]", "");
-            this.IsValid = digits.Length > 0;
             if (entry.Text != null && entry.Text != digits)
                 entry.Text = digits;
         }

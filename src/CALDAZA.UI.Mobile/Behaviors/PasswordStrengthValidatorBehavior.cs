@@ -5,7 +5,7 @@ namespace CALDAZA.UI.Mobile.Behaviors
 {
     /// <summary>
     /// Rates the password as it is typed. The pages bind their requirement checklist to <see cref="strength"/>
-    /// through the BooleanTo…Converter types, and compare it with a <see cref="PasswordStrength"/> number.
+    /// through the BooleanTo…Converter types.
     /// </summary>
     public class PasswordStrengthValidatorBehavior : Behavior<Entry>
     {
@@ -37,26 +37,18 @@ namespace CALDAZA.UI.Mobile.Behaviors
         }
 
         /// <summary>
-        /// The rating of a password: its <see cref="PasswordStrength"/> and the requirements it meets, marked as
+        /// The rating of a password: the requirements it meets, marked as
         /// <see cref="Validator.isValidPasswordCheck"/> marks them ("-TS" too short, "-LC" lowercase, "-UC" uppercase,
-        /// "-NC" number, "-SC" special character). It compares as the number of its <see cref="PasswordStrength"/>.
+        /// "-NC" number, "-SC" special character).
         /// </summary>
         public struct Strength
         {
             internal Strength(string password)
             {
-                this.Level = Validator.isValidPassword(password ?? string.Empty);
                 this.Marks = Validator.isValidPasswordCheck(password ?? string.Empty);
             }
 
-            public PasswordStrength Level { get; }
-
             public string Marks { get; }
-
-            public static implicit operator int(Strength strength)
-            {
-                return (int)strength.Level;
-            }
 
             /// <summary>
             /// Whether a bound strength meets the requirement of a mark ("-TS": long enough).

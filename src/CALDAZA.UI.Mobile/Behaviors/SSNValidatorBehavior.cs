@@ -10,15 +10,6 @@ namespace CALDAZA.UI.Mobile.Behaviors
     /// </summary>
     public class SSNValidatorBehavior : Behavior<Entry>
     {
-        private static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(SSNValidatorBehavior), false);
-        public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
-
-        public bool IsValid
-        {
-            get { return (bool)GetValue(IsValidProperty); }
-            private set { SetValue(IsValidPropertyKey, value); }
-        }
-
         protected override void OnAttachedTo(Entry bindable)
         {
             base.OnAttachedTo(bindable);
@@ -34,7 +25,6 @@ namespace CALDAZA.UI.Mobile.Behaviors
         private void Check(Entry entry)
         {
             var ssn = this.formatSSN(entry.Text ?? string.Empty);
-            this.IsValid = Validator.isValidSSN(ssn);
             if (entry.Text != null && entry.Text != ssn)
                 entry.Text = ssn;
         }

@@ -24,11 +24,6 @@ namespace CALDAZA.UI.Mobile.Controls
             this._action = callback;
         }
 
-        public void Cleanup()
-        {
-            this._action = null;
-        }
-
         public void InvokeAction(string data)
         {
             if (this._action == null || data == null)

@@ -9,13 +9,9 @@ namespace CALDAZA.UI.Mobile.Models
         {
             this.Title = title;
             this.FilePath = filePath;
-            this.IsOnline = isOnline;
-            this.AllowDownload = allowDownload;
         }
 
         public string Title { get; set; }
         public string FilePath { get; set; }
-        public bool IsOnline { get; set; }
-        public bool AllowDownload { get; set; }
     }
 }

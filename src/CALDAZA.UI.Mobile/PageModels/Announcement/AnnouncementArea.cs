@@ -5,10 +5,6 @@ namespace CALDAZA.UI.Mobile.PageModels.Announcement
     /// </summary>
     public enum AnnouncementArea
     {
-        Eligibility,
-        Claims,
-        Pension,
-        Premiums,
-        Referrals
+        Premiums
     }
 }
