@@ -212,7 +212,8 @@ namespace Xamarin.Forms
 
         protected virtual bool IsEnabledCore => true;
 
-        protected void RefreshIsEnabledProperty() => this.SetValueCore(IsEnabledProperty, this._isEnabledExplicit, ValueSource.Keep);
+        /// <summary>Works IsEnabled out again; isEnabled, when given, replaces the value set before.</summary>
+        protected void RefreshIsEnabledProperty(bool? isEnabled = null) => this.SetValueCore(IsEnabledProperty, isEnabled ?? this._isEnabledExplicit, ValueSource.Keep);
 
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;

@@ -215,3 +215,11 @@ namespace Xamarin.Forms
         protected RoutingEffect(string effectId) { this.ResolveId = effectId; }
     }
 }
+
+namespace Xamarin.Forms.StyleSheets
+{
+    /// <summary>A CSS style sheet; no page loads one (AddPaymentMethod only imports the namespace).</summary>
+    public sealed class StyleSheet
+    {
+    }
+}

@@ -137,9 +137,9 @@ namespace Xamarin.Forms
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create("Padding", typeof(Thickness), typeof(Button), default(Thickness));
         public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(Button), null,
             propertyChanging: (b, o, n) => { if (o is ICommand c) c.CanExecuteChanged -= ((Button)b).OnCanExecuteChanged; },
-            propertyChanged: (b, o, n) => { if (n is ICommand c) c.CanExecuteChanged += ((Button)b).OnCanExecuteChanged; ((Button)b).RefreshIsEnabledProperty(); });
+            propertyChanged: (b, o, n) => { if (n is ICommand c) c.CanExecuteChanged += ((Button)b).OnCanExecuteChanged; ((Button)b).OnCanExecuteChanged(b, EventArgs.Empty); });
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(Button), null,
-            propertyChanged: (b, o, n) => ((Button)b).RefreshIsEnabledProperty());
+            propertyChanged: (b, o, n) => ((Button)b).OnCanExecuteChanged(b, EventArgs.Empty));
 
         public string Text { get => (string)this.GetValue(TextProperty); set => this.SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)this.GetValue(TextColorProperty); set => this.SetValue(TextColorProperty, value); }
@@ -154,7 +154,9 @@ namespace Xamarin.Forms
 
         protected override bool IsEnabledCore => base.IsEnabledCore && (this.Command?.CanExecute(this.CommandParameter) ?? true);
 
-        void OnCanExecuteChanged(object sender, EventArgs e) => this.RefreshIsEnabledProperty();
+        // As in the Xamarin.Forms the app was written for, the command decides IsEnabled when it is set and whenever
+        // it raises CanExecuteChanged: an IsEnabled = false set before does not hold.
+        void OnCanExecuteChanged(object sender, EventArgs e) => this.RefreshIsEnabledProperty(true);
 
         /// <summary>Platform hook, as on a click: runs Command (if it can execute) and raises Clicked.</summary>
         public void SendClicked()

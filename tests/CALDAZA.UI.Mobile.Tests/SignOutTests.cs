@@ -22,6 +22,10 @@ public class SignOutTests : PhoneTest
         using var client = new HttpClient();
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync(this.Server.BaseUrl + "api/Account/Address")).StatusCode);
+        // the next member (no mail) sees nothing of the last member's unread count
+        var screen = this.SignIn("ruth.alder@example.com");
+        Assert.StartsWith("== HomePage", screen);
+        Assert.DoesNotContain("link \"Mailbox\"\n  3", screen.Replace("\r", ""));
     }
 
     [Fact]

@@ -138,7 +138,11 @@ public class SignedOutTests : PhoneTest
         var screen = this.SignIn(Grace, "Welcome#2024");
         Assert.StartsWith("== ChangePassword", screen);
         Assert.Contains($"\"RegisteredUsername\": {Grace} (disabled)", screen);
-        screen = this.Run("type \"TemporaryPassword\" Welcome#2024", $"type \"NewPassword\" {Strong}", $"type \"ConfirmPassword\" {Strong}", "tap \"Submit\"");
+        // a wrong temporary password is refused, not reported as changed
+        screen = this.Run("type \"TemporaryPassword\" Welcome#2025", $"type \"NewPassword\" {Strong}", $"type \"ConfirmPassword\" {Strong}", "tap \"Submit\"");
+        Assert.StartsWith("== ChangePassword", this.Alert(screen, "ALERT_WENT_WRONG"));
+        Assert.True(this.Store.ByUserName(Grace).TempPassword);
+        screen = this.Run("type \"TemporaryPassword\" Welcome#2024", "tap \"Submit\"");
         Assert.StartsWith("== Login ==", screen);
         this.Alert(screen, "ALERT_CHANGE_PASSWORD_SUCCESSFUL");
         Assert.False(this.Store.ByUserName(Grace).TempPassword);

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using CALDAZA.UI.Mobile.Services;
 using CALDAZA.UI.Mobile.Models;
 using Xamarin.Essentials;

@@ -98,6 +98,8 @@ namespace CALDAZA.UI.Mobile.Utility
             this._timerGeneration++;
             this.Properties.Remove("SessionModel");
             UserCache.Instance = null;
+            App.notificationTimer = false;
+            App.mailNotificationJobStarted = false;
             if (session == null && Application.Current?.MainPage is Login)
             {
                 return;

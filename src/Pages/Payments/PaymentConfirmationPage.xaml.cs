@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Payments {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentConfirmationPage : ContentPage {
         private StackLayout AnnouncementCarouselContainer;
         private ContentView popUpAnnouncementMessage;

@@ -80,17 +80,17 @@ public static class Account
             return Res.True;
         });
 
-        // Temporary password replaced at first sign-in (code from the identity server's TempPassword answer).
+        // Temporary password replaced at first sign-in (code from the identity server's TempPassword answer); no 400: the app reads any answer as done.
         anon.MapPost("/Account/ChangePassword", async (HttpContext h) =>
         {
             var b = await Req.Body(h);
             var code = store.FindCode("temp", b.S("Code"));
             var m = code == null ? null : store.ByEmpId(code.EmpId);
             if (m == null || !string.Equals(m.UserName, b.S("Email")?.Trim(), StringComparison.OrdinalIgnoreCase))
-                return Res.Bad("InvalidCode", "The verification code is invalid or has expired.");
-            if (m.Password != b.S("OldPassword")) return Res.Bad("InvalidPassword", "The temporary password is not correct.");
+                return Results.NotFound();
+            if (m.Password != b.S("OldPassword")) return Results.Conflict();
             if (b.S("NewPassword") != b.S("ConfirmPassword") || !Store.IsStrongPassword(b.S("NewPassword")))
-                return Res.Bad("WeakPassword", "The new password is not strong enough or does not match its confirmation.");
+                return Results.Conflict();
             m.Password = b.S("NewPassword");
             m.TempPassword = false;
             store.Codes.Remove(code);

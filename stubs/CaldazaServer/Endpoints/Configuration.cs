@@ -26,7 +26,7 @@ public static class Configuration
         auth.MapPut("/Configuration/UpdateUserEmailPreferences", async (HttpContext h) =>
         {
             var m = Api.Me(h);
-            if (await Req.Body(h) is not JsonArray list) return Res.Null;
+            if (await Req.Body(h) is not JsonArray list) return Results.Conflict(); // the app reads any answer as done
             foreach (var item in list)
             {
                 int id = item.I("EmailPreferenceTypeId");
@@ -41,7 +41,7 @@ public static class Configuration
         auth.MapPost("/Configuration/MailingDeliveryPreferences", async (HttpContext h) =>
         {
             var m = Api.Me(h);
-            if (await Req.Body(h) is not JsonArray list) return Res.Null;
+            if (await Req.Body(h) is not JsonArray list) return Results.Conflict(); // the app reads any answer as done
             foreach (var item in list)
             {
                 int id = item.I("NotificationTypeId");
@@ -77,7 +77,7 @@ public static class Configuration
         {
             var b = await Req.Body(h) as JsonObject;
             int rating = b?.I("Rating") ?? 0;
-            if (rating < 1 || rating > 5 || string.IsNullOrWhiteSpace(b.S("FeedBackComment"))) return Res.Null;
+            if (rating < 1 || rating > 5 || string.IsNullOrWhiteSpace(b.S("FeedBackComment"))) return Results.Conflict(); // the app reads any answer as done
             var entry = (JsonObject)b.DeepClone();
             entry["EmpId"] = Api.Me(h).EmpId;
             entry["ReceivedDate"] = DateTime.Now;

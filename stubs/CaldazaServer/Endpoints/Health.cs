@@ -108,7 +108,7 @@ public static class Health
             var ids = (await Req.Body(h) as JsonArray ?? new JsonArray()).Select(c => c.S("BenefitIdCardId")).ToHashSet();
             // No card chosen (a dependant or beneficiary downloads directly): all of the member's cards.
             var cards = m.BenefitIdCards.Where(c => (ids.Count == 0 || ids.Contains(c.S("BenefitIdCardId"))) && !c.B("IsEnrolledInMA")).ToList();
-            if (cards.Count == 0) return Res.Bad("BenefitIdCard", "Select at least one card.");
+            if (cards.Count == 0) return Results.NotFound(); // the app reads any answer as a PDF
             return Res.Pdf(h, "BenefitIDCard.pdf", Pdf.Make("Benefit ID Card", cards.SelectMany(c => new[]
             {
                 $"Name: {c.S("FullName")}", $"Member ID: {c.S("MemberId")}   Group: {c.S("GroupNumber")}", $"Plan: {c.S("PlanName")}",
@@ -121,7 +121,7 @@ public static class Health
         auth.MapPut("/Notification/UpdateNotification", async (HttpContext h) =>
         {
             var m = Api.Me(h);
-            if (await Req.Body(h) is not JsonArray list) return Res.Null;
+            if (await Req.Body(h) is not JsonArray list) return Results.Conflict(); // the app reads any answer as done
             foreach (var item in list)
                 if (m.Notifications.FirstOrDefault(n => n.Id == item.I("Id")) is { } n) n.IsRead = item.B("IsRead");
             return Res.True;

@@ -44,8 +44,9 @@ public static class Payment
             var b = await Req.Body(h);
             var pm = Method(m, b.I("PaymentMethodID"));
             var nick = b.S("NickName")?.Trim();
+            // the app reads any answer it gets back as done: refusals are statuses it alerts on
             if (pm == null || string.IsNullOrEmpty(nick) || nick.Length > 50
-                || m.PaymentMethods.Any(p => p != pm && p.Status == "Active" && string.Equals(p.NickName, nick, StringComparison.OrdinalIgnoreCase))) return Res.Null;
+                || m.PaymentMethods.Any(p => p != pm && p.Status == "Active" && string.Equals(p.NickName, nick, StringComparison.OrdinalIgnoreCase))) return pm == null ? Results.NotFound() : Results.Conflict();
             pm.NickName = nick;
             if (b.B("MakeDefault")) { foreach (var p in m.PaymentMethods) p.IsDefault = false; pm.IsDefault = true; }
             else if (pm.IsDefault && m.PaymentMethods.FirstOrDefault(p => p != pm && p.Status == "Active") is { } other) { pm.IsDefault = false; other.IsDefault = true; }
@@ -120,11 +121,12 @@ public static class Payment
             var amountType = b.S("AmountType");
             var interval = b.S("PayInterval");
             int day = b.I("DayofPayInterval");
-            if (pm == null) return Res.Bad("PaymentMethodNotFound", "The payment account was not found.");
-            if (pm.IsExpired) return Res.Bad("PaymentMethodExpired", $"{pm.NickName} has expired. Choose another payment method.");
+            // the app reads any answer it gets back as done: refusals are statuses it alerts on
+            if (pm == null) return Results.NotFound();
+            if (pm.IsExpired) return Results.Conflict();
             if (!new[] { "annual_due", "amount_due", "minimum_due" }.Contains(amountType)
                 || !(interval == "before_due" && day >= 0 && day <= 30 || interval == "monthly" && day >= 1 && day <= 30) || b.I("MaxNumPayments") < 1)
-                return Res.Bad("InvalidRecurringSetting", "The recurring payment setting is not valid.");
+                return Results.Conflict();
             var enrolled = b.S("EnrolledID");
             var r = !string.IsNullOrEmpty(enrolled) && m.Recurring?.EnrolledID == enrolled && m.Recurring.IsAutoPayEnrolled ? m.Recurring
                 : new Recurring { EnrolledID = "RE" + store.NextId(), StartDate = b.D("StartDate") ?? DateTime.Today };
@@ -143,7 +145,7 @@ public static class Payment
         auth.MapPost("/Payment/CancelRecurringEnrollment/{id}", (HttpContext h, string id) =>
         {
             var m = Api.Me(h);
-            if (m.Recurring is not { IsAutoPayEnrolled: true } r || r.EnrolledID != id) return Res.Null;
+            if (m.Recurring is not { IsAutoPayEnrolled: true } r || r.EnrolledID != id) return Results.NotFound(); // the app reads any answer as done
             r.IsAutoPayEnrolled = false;
             r.CancelledDate = DateTime.Today;
             api.Outbox.Send(m.UserName, "Recurring payment cancelled", $"Hello {m.FullName},\n\nYour recurring premium payment {r.EnrolledID} was cancelled.");
@@ -272,7 +274,8 @@ public static class Payment
                 title += $" ({by}: {value ?? Dates.Us(from) + " - " + Dates.Us(to)})";
             }
             var rows = list.Select(t => $"{t.Date}  {t.StatementNumber}  {t.Source}  {t.PaymentStatus}  {t.PaymentMethodType} {t.AccountNumber}  {t.Amount}  {t.TransactionID}").ToList();
-            if (rows.Count == 0) return Res.Bad("NoActivity", "No transaction available.");
+            // a filter (JSON body) comes from a caller that reads any answer as done; the others show the 400's text
+            if (rows.Count == 0) return b != null ? Results.NotFound() : Res.Bad("NoActivity", "No transaction available.");
             return Res.Pdf(h, n == "NA" ? "Transaction.pdf" : $"Statement_{n}.pdf", Pdf.Make(title, new[] { $"Member: {m.FullName}   MPID: {m.MPID}", "" }.Concat(rows)));
         });
 
@@ -287,9 +290,10 @@ public static class Payment
         auth.MapPost("/Payment/UpdateEmailNotifications", async (HttpContext h) =>
         {
             var m = Api.Me(h);
-            if (await Req.Body(h) is not JsonArray list) return Res.Null;
+            // the app reads any answer it gets back as done: refusals are statuses it alerts on
+            if (await Req.Body(h) is not JsonArray list) return Results.Conflict();
             var changes = list.Select(i => (Setting: m.EmailNotifications.FirstOrDefault(e => e.NotificationId == i.I("NotificationId")), Item: i)).Where(c => c.Setting != null).ToList();
-            if (changes.Any(c => c.Item.B("IsEnabled") && (c.Item.I("NotificationValue") < c.Setting.MinDays || c.Item.I("NotificationValue") > c.Setting.MaxDays))) return Res.Null;
+            if (changes.Any(c => c.Item.B("IsEnabled") && (c.Item.I("NotificationValue") < c.Setting.MinDays || c.Item.I("NotificationValue") > c.Setting.MaxDays))) return Results.Conflict();
             foreach (var (setting, item) in changes)
             {
                 setting.IsEnabled = item.B("IsEnabled");

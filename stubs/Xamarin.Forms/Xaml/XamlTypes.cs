@@ -24,7 +24,8 @@ namespace Xamarin.Forms.Xaml
         Compile = 1 << 1,
     }
 
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
+    // AllowMultiple: the build joins a page's halves from several copies, each of which carries the attribute.
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false, AllowMultiple = true)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { this.XamlCompilationOptions = xamlCompilationOptions; }

@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using System.Windows.Input;
+using CALDAZA.UI.Mobile.Pages;
 using CALDAZA.UI.Mobile.Pages.Tabs;
 using CALDAZA.UI.Mobile.Pages.Authentication;
 using Newtonsoft.Json;

@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Authentication
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ForgotPasswordVerifyCode : ContentPage, IDisposable
     {
         private Entry EmailControl;
@@ -23,6 +24,11 @@ namespace CALDAZA.UI.Mobile.Pages.Authentication
         private StackLayout Container;
         private Grid ActivityContainer;
         private Grid Activity;
+
+        public ForgotPasswordVerifyCode()
+        {
+            InitializeComponent();
+        }
 
         private void InitializeComponent()
         {

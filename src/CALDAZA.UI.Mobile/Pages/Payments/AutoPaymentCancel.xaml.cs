@@ -10,6 +10,7 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
     using Xamarin.Forms.PlatformConfiguration;
     using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
     using Xamarin.Forms.Xaml;
+    using CALDAZA.UI.Mobile.Pages;
     using CALDAZA.UI.Mobile.Helpers;
 
     /// <summary>

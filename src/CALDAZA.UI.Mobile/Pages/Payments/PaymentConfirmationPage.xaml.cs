@@ -9,6 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace CALDAZA.UI.Mobile.Pages.Payments
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
+    [XamlFilePath("Pages\\Payments\\PaymentConfirmationPage.xaml")]
     public partial class PaymentConfirmationPage : ContentPage
     {
         private OneTimePaymentBaseModel _localViewModal;

@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Payments
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentSettingPage : ContentPage
     {
         private ListView lstPaymentSetting;

@@ -9,6 +9,7 @@ using CALDAZA.UI.Mobile.PageModels.Authentication;
 namespace CALDAZA.UI.Mobile.Pages.Authentication
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
+    [XamlFilePath("Pages\\Authentication\\ForgotPasswordVerifyCode.xaml")]
     public partial class ForgotPasswordVerifyCode : ContentPage, IDisposable
     {
         EventHandler EmailControlHandler { get; }

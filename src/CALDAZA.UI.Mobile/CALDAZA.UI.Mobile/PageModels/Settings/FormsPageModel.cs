@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 
+using CALDAZA.UI.Mobile;
 using System;
 
 namespace CALDAZA.UI.Mobile.PageModels.Settings

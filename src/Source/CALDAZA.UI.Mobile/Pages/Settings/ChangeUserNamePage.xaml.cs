@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Settings
 {
+    [XamlFilePath("Pages\\Settings\\ChangeUserNamePage.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChangeUserNamePage : ContentPage
     {

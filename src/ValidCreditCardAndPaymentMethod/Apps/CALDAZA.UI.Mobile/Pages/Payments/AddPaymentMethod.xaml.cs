@@ -4,6 +4,7 @@ using CALDAZA.UI.Mobile.PageModels.Payments;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.StyleSheets;
 using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Payments

@@ -1,11 +1,13 @@
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Xamarin.Essentials;
 using CALDAZA.UI.Mobile.Converter;
 using UsingResxLocalization;
 
 namespace CALDAZA.UI.Mobile.Pages.Payments
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentPage : ContentPage
     {
         int FlexSpace = 0;
@@ -227,6 +229,7 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
 
             var makePaymentButton = new Button { Text = "Make Payment" };
             Grid.SetColumn(makePaymentButton, 1);
+            makePaymentButton.IsEnabled = false;
             makePaymentButton.Style = (Style)FindResource("PrimaryButtonBlue");
             makePaymentButton.SetBinding(Button.CommandProperty, "OneTimePaymentCommand");
             makePaymentButton.CommandParameter = "Make Payment";

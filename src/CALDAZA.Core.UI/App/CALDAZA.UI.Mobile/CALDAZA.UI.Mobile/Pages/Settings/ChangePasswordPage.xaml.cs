@@ -1,12 +1,14 @@
 using CALDAZA.UI.Mobile.Behaviors;
 using CALDAZA.UI.Mobile.Controls;
 using CALDAZA.UI.Mobile.Converter;
+using CALDAZA.UI.Mobile.Helpers;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CALDAZA.UI.Mobile.Pages.Settings
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChangePasswordPage : ContentPage
     {
         private Entry OldPasswordEntry;

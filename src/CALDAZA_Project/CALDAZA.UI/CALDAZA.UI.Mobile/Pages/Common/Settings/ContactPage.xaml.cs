@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using CALDAZA.UI.Mobile.Controls;
+using CALDAZA.UI.Mobile.PageModels;
 using CALDAZA.UI.Mobile.PageModels.Settings;
 using CALDAZA.UI.Mobile.Services;
 using Xamarin.Forms;
