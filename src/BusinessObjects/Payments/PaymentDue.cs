@@ -43,7 +43,11 @@ namespace CALDAZA.UI.Mobile.BusinessObjects.Payments
                 _num = decimal.Parse(this._nextPaymentAmount);
                 return string.Format("{0:$#,##0.00}", _num);
             }
-            return (double.Parse(this._nextPaymentAmount)).ToString("$##0.00");
+            if (double.TryParse(this._nextPaymentAmount, out double _dbl))
+            {
+                return _dbl.ToString("$##0.00");
+            }
+            return string.Empty;
         }
 
 
