@@ -13,7 +13,7 @@ namespace CALDAZA.UI.Mobile.BusinessObjects.Payments
 
         public DateTime ScheduledDate { get; set; }
 
-        public string FormattedScheduledDate => string.IsNullOrEmpty(base.ToString()) ? "" : this.ScheduledDate.ToString("MM/dd/yyyy");
+        public string FormattedScheduledDate => this.ScheduledDate == default(DateTime) ? "" : this.ScheduledDate.ToString("MM/dd/yyyy");
 
     }
 }
