@@ -801,6 +801,10 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
 
                 }
             }
+            else
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
