@@ -51,6 +51,7 @@ public class MailboxTests : PhoneTest
         screen = this.Run("tap \"View the denial letter\"");
         Assert.StartsWith("== ReferralsPage", screen);
         Assert.Contains("Denied Referral", screen);
+        Assert.Contains("Referral_RF-24022.pdf", this.Run("tap \"Denial Letter\""));
     }
 
     [Fact]

@@ -33,6 +33,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
         private bool _showReferralCodeMessage;
         private bool _showIssuedlLetter;
         private bool _showDeniedlLetter;
+        private ReferralsModel _codeReferral;
         public DataStorageService storageService;
        
         #endregion
@@ -308,6 +309,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
                     if (filteredReferrals.Count > 0)
                     {
                         ReferralsModel item = filteredReferrals.ToArray()[0];
+                        _codeReferral = item;
                         ShowReferralCodeMessage = true;
                         if (item.Status == "ISSUED")
                         {
@@ -360,7 +362,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
         /// <param name="sender">child Element Sender</param>
         private async void OnReferralLetterClicked(object sender)
         {
-            var referral = ReferralsDetails[(int)sender];
+            var referral = sender as ReferralsModel ?? ReferralsDetails[(int)sender];
             IsBusy = true;
             var data = await CaldazaServiceHandler.HttpClientGetAsync(string.Format("/Referral/ReferralPDF/{0}/{1}", referral.ReferralCode, referral.EmpID), PageTitle);
             if (data != null)
@@ -450,11 +452,11 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
         {
             if ((string)obj == "Issued")
             {
-                OnReferralLetterClicked(Position);
+                OnReferralLetterClicked((object)_codeReferral ?? Position);
                 ShowReferralCodeMessage = false;
                 return;
             }
-            OnReferralLetterClicked(Position);
+            OnReferralLetterClicked((object)_codeReferral ?? Position);
             ShowReferralCodeMessage = false;
         }
 
