@@ -266,7 +266,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
                     if (loginResult != null)
                     {
                         if (!string.IsNullOrEmpty(loginResult.AccessToken))
-                            HandleLoginSuccessWithIdentityServer(loginResult);
+                            await HandleLoginSuccessWithIdentityServer(loginResult);
                     }
                     this.IsBusy = false;
                 }
@@ -278,7 +278,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
             }
         }
 
-        private async void HandleLoginSuccessWithIdentityServer(LoginResult loginResult)
+        private async Task HandleLoginSuccessWithIdentityServer(LoginResult loginResult)
         {
             this.IsBusy = true;
 
