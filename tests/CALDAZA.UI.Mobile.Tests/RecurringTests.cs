@@ -190,10 +190,12 @@ public class RecurringTests : PhoneTest
     [InlineData("Until Cancelled", null, "Until Cancelled")]
     [InlineData("Total Number of Payments", "0", null)]
     [InlineData("Total Number of Payments", "1234", "123 number of payments")]
+    [InlineData("Total Number of Payments", "1.5", null)]
     public async Task TheEffectivePeriodNeedsAPositiveNumberOfPayments(string choice, string payments, string shown)
     {
         await this.OpenRecurring(Sam);
         var screen = this.PeriodPage(choice, payments);
+        Assert.Contains("button \"Done\"", screen);
         Assert.Equal(shown != null, Enabled(screen, "Done"));
         if (shown != null) Assert.Contains($"link \"Effective Period {shown} (rightarrow)\"", this.Run("tap \"Done\""));
     }

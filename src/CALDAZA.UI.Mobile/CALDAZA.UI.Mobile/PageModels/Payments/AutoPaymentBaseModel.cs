@@ -529,7 +529,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                         }
                         else if (selectedIntervalOption == IntervalMonth)
                         {
-                            var PaymentDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, PaymentInterval);
+                            var PaymentDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, Math.Min(PaymentInterval, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)));
                             if (PaymentDate < DateTime.Today
                                 && PaymentDate.AddMonths(1) > OneTimePaymentDue.PaymentDueDate)
                             {
@@ -883,7 +883,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
             if (obj.ToString() == "Done")
             {
                 if (SelectedEffectivePeriod == PeriodUntilCancelled) { return true; }
-                else if (SelectedEffectivePeriod == PeriodMaxPayments && !String.IsNullOrEmpty(MaximumPayments) && Convert.ToInt32(MaximumPayments) > 0) { return true; }
+                else if (SelectedEffectivePeriod == PeriodMaxPayments && !String.IsNullOrEmpty(MaximumPayments) && int.TryParse(MaximumPayments, out var enteredMaxPayments) && enteredMaxPayments > 0) { return true; }
                 else if (SelectedEffectivePeriod == PeriodDate && UntilDate >= DateTime.Today) { return true; }
                 return false;
             }
@@ -1215,8 +1215,8 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                             IsConfirmOneTimeVisible = false;
                             IsUpdateRecurringSettings = false;
                         }
-                        IsBusy = false;
                     }
+                    IsBusy = false;
                 }
                 else
                 {
@@ -1363,7 +1363,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
             else
             {
                 SelectedIntervalOption = IntervalMonth;
-
+                DetailPaymentInterval = string.Format("Day {0} of the month", PaymentInterval);
             }
             SelectedPaymentInterval = DetailPaymentInterval;
             OnPropertyChanged(nameof(DetailPaymentInterval));
