@@ -259,7 +259,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
         public void SetSelectedAccount()
         {
 
-            if (previousSelectedAccount != null && SelectedAccount == null)
+            if (previousSelectedAccount != null && SelectedAccount == null && !IsNewPaymentMethodAdded)
             {
                 selectedAccount = previousSelectedAccount;
             }
@@ -517,7 +517,8 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                     {
                         case Device.Android:
                         case Device.iOS:
-                            IsEnablePaypalOption = Convert.ToBoolean(jsonDocument.Replace("\"", "").Trim()) ? true : false;
+                            bool paypalEnabled;
+                            IsEnablePaypalOption = bool.TryParse(jsonDocument.Replace("\"", "").Trim(), out paypalEnabled) && paypalEnabled;
                             break;
                         case Device.UWP:
                             IsEnablePaypalOption = false;
