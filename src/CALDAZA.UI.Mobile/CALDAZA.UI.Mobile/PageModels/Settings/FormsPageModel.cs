@@ -116,7 +116,11 @@ namespace CALDAZA.UI.Mobile.PageModels.Settings
 
                 DependencyService.Get<IDownloadManager>().DownloadFile(model.FilePath, docName + ".pdf", "AlertFormsPage");
             }
-            catch (Exception){}
+            catch (Exception)
+            {
+                IsBusy = false;
+                AlertHandler.Instance.SendMessage(new AlertModel { Title = StringResources.ALERT_TITLE_FORMDOCUMENT, Message = StringResources.ALERT_WENT_WRONG });
+            }
         }
 
         public void SubscribeMessageCenter()
