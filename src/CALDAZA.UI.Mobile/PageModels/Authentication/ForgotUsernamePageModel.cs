@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Newtonsoft.Json;
@@ -74,7 +75,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
                     new UserProfileV2
                     {
                         LastName = this.ObjUserProfile.LastName,
-                        DOB = string.Format(this.ObjUserProfile.DOB_DateTime.ToString("MM/dd/yyyy")),
+                        DOB = string.Format(this.ObjUserProfile.DOB_DateTime.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture)),
                         SSN = this.ObjUserProfile.SSN.Replace("-", ""),
                         AppVersion = appVersion,
                         AccessType = "mobile"
