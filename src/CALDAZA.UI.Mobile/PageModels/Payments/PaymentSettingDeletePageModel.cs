@@ -325,6 +325,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
             PaymentBaseModel paymentmodel = new PaymentBaseModel();
             paymentmodel.IsEnableAddMethod = false;
             paymentmodel.CallFromPage = "DeletePaymentAccount";
+            MessagingCenter.Unsubscribe<string, object>("TransactionPaymentMehtod", "PaymentMethodPage");
             MessagingCenter.Subscribe<string, object>("TransactionPaymentMehtod", "PaymentMethodPage", (sender, arg) =>
             {
                 SelectedPaymentMethodFromPayment = (AccountDetail)arg;
