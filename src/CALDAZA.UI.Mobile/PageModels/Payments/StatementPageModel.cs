@@ -192,6 +192,10 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
         }
         private async void DownloadStatementPDF()
         {
+            if (ShowSelectedStatement == null)
+            {
+                return;
+            }
             IsBusy = true;
             CaldazaResponseMessage mpiresponse = await CaldazaServiceHandler.HttpClientGetAsync(string.Format(API_DOWN_PREMIUMSTATEMENT, ShowSelectedStatement.StatementNumber), string.Empty);
             if (mpiresponse != null)
