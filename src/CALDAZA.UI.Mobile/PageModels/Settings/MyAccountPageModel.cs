@@ -447,6 +447,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Settings
                 if (result)
                 {
                     IsShowMFALink = true;
+                    this.IsBusy = false;
                 }
                 else
                 {
