@@ -159,7 +159,7 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
                         lvMailbox.ScrollTo(dt[0], dt, ScrollToPosition.Center, false);
                     }
                 }
-                Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     _localViewModal.SelectAllCheckBox.IsChecked = false;
                     _localViewModal.SelectedMailIds = null;
