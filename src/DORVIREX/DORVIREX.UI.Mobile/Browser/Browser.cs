@@ -74,6 +74,11 @@ namespace CALDAZA.UI.Mobile
                     });
                     return ApplicationConfig.RedirectUri + "#error=" + errorType + "&state=" + state + "&session_state=" + sessionState;
                 }
+                else if (result.Properties.ContainsKey("error"))
+                {
+                    result.Properties.TryGetValue("state", out var errorState);
+                    return ApplicationConfig.RedirectUri + "#error=" + result.Properties["error"] + "&state=" + errorState;
+                }
                 else
                 {
                     var code = result?.Properties["code"];
