@@ -658,7 +658,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Tabs
 
                 if (responseBytes.Length > 0)
                 {
-                    var filename = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition.FileName.PdfFileName();
+                    var filename = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition?.FileName.PdfFileName();
 
                    DependencyService.Get<IDownloadManager>().Download(responseBytes, string.IsNullOrEmpty(filename) ? "BenefitIDCard.pdf" : filename, "AlertMorePage");
                    IsBusy = false;
