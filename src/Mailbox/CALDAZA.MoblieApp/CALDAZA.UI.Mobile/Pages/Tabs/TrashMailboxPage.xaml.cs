@@ -170,7 +170,7 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
                     if (result != null && result.Count > 0)
                         lvTrashMailbox.ScrollTo(result[0], result, ScrollToPosition.Center, false);
                 }
-                Task.Run(async () =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
                     _localViewModal.SelectAllCheckBox.IsChecked = false;
                     _localViewModal.SelectedMailIds = null;
