@@ -72,7 +72,21 @@ namespace CALDAZA.UI.Mobile.Utility
         public static async void HandleLoginBadRequest(HttpResponseMessage response, string alertTitle)
         {
             // Exception messages come from the API service
-            var jwToken = JsonConvert.DeserializeObject<JWToken>(await response.Content.ReadAsStringAsync());
+            JWToken jwToken = null;
+            try
+            {
+                jwToken = JsonConvert.DeserializeObject<JWToken>(await response.Content.ReadAsStringAsync());
+            }
+            catch
+            {
+                jwToken = null;
+            }
+            if (jwToken == null)
+            {
+                AlertHandler.Instance.SendMessage(new AlertModel { Title = alertTitle, Message = StringResources.ALERT_WENT_WRONG });
+                MessagingCenter.Send<string>("Errorhandler", "Invalid_login");
+                return;
+            }
             if (jwToken.error == "invalid_minimum_version")
             {
                 DependencyService.Get<INonCancelableDialog>().ShowDialog("Version Update", jwToken.error_description, "Goto Store", "");
