@@ -293,7 +293,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
         /// </summary>
         private async void EditPaymentSetup()
         {
-            if (SelectedActivity.Source == FLAG_SOURCE)
+            if (SelectedActivity.Source == FLAG_SOURCE && PaymentDue != null)
             {
                 IsBusy = true;
                 PaymentDue.ScheduledDate = SelectedActivity.ScheduledDate;
