@@ -666,7 +666,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                 }
                 else
                 {
-                    TransactionDetails = null;
+                    FilterTransactionDetails = TransactionDetails = new ObservableCollection<Transaction>();
                 }
                 if (TransactionDetails == null || TransactionDetails.Count <= 0)
 				{
