@@ -1,6 +1,7 @@
 // Part of the Xamarin.Forms stand-in: Device (through the platform's IPlatformServices), OnPlatform, DependencyService, MessagingCenter.
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Internals
@@ -36,6 +37,25 @@ namespace Xamarin.Forms
         public static bool IsInvokeRequired => Platform.IsInvokeRequired;
 
         public static void BeginInvokeOnMainThread(Action action) => Platform.BeginInvokeOnMainThread(action);
+
+        /// <summary>Runs the task's work on the main thread; the returned task ends when that work ends.</summary>
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
+        {
+            var done = new TaskCompletionSource<object>();
+            BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await funcTask();
+                    done.SetResult(null);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task;
+        }
 
         public static void StartTimer(TimeSpan interval, Func<bool> callback) => Platform.StartTimer(interval, callback);
 

@@ -39,7 +39,7 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
                 Task.Run(async () =>
                 {
                     //About Expandable
-                    await LoadAboutContent();
+                    await Device.InvokeOnMainThreadAsync(() => LoadAboutContent());
 
                     //Announcement Carousal
                     _localViewModal.IsAnnouncementReadyToLoadCarousel = await _localViewModal.LoadAnnouncements();
