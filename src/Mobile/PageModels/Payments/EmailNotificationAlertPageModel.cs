@@ -401,7 +401,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                 if (IsShowEmailPreferenceSection)
                 {
                     EmailPreferenceNotificationList = new CustomObservableCollection<EmailPreferenceModel>();
-                    foreach (var item in PreferenceNotificationList)
+                    foreach (var item in PreferenceNotificationList ?? Enumerable.Empty<EmailPreferenceTypeModel>())
                     {
                         var prefItem = new EmailPreferenceModel();
                         if (item.IsToggled)
@@ -443,6 +443,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                 else if (IsParticipantVisible)
                 {
                     await UpdateEmailNotificationList();
+                    IsBusy = false;
                 }
                 else
                 {
@@ -525,7 +526,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
 
             if (previousDueAmountReminder != null)
             {
-                if (Convert.ToInt32(previousDueAmountReminder.Days) > 0 && Convert.ToInt32(previousDueAmountReminder.Days) <= 75)
+                if (int.TryParse(previousDueAmountReminder.Days, out int dueDays) && dueDays > 0 && dueDays <= 75)
                 {
                     EmailNotificationList.Where(x => x.NotificationId == 3 && x.IsEnabled == true).FirstOrDefault().NotificationValue = Convert.ToInt32(previousDueAmountReminder.Days);
                 }
@@ -550,7 +551,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
 
             if (recurringDueAmountReminder != null)
             {
-                if (Convert.ToInt32(recurringDueAmountReminder.Days) > 0 && Convert.ToInt32(recurringDueAmountReminder.Days) <= 30)
+                if (int.TryParse(recurringDueAmountReminder.Days, out int recurringDays) && recurringDays > 0 && recurringDays <= 30)
                 {
                     EmailNotificationList.Where(x => x.NotificationId == 7 && x.IsEnabled == true).FirstOrDefault().NotificationValue = Convert.ToInt32(recurringDueAmountReminder.Days);
                 }
@@ -633,7 +634,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                     }
                     await GetPreferenceNotificationDetails();
 
-                    foreach (var item in EmailPreferenceNotificationList)
+                    foreach (var item in EmailPreferenceNotificationList ?? Enumerable.Empty<EmailPreferenceModel>())
                     {
                         var result = PreferenceNotificationList.FirstOrDefault(d => d.EmailPreferenceTypeId == item.EmailPreferenceTypeId);
                         if (result != null)
