@@ -80,7 +80,7 @@ public class PaymentMethodTests : PhoneTest
 
         var scheduled = this.Store.ByUserName(Maria).Transactions.Single(t => t.PaymentStatus == "Scheduled");
         Assert.Equal(Method("Harbor Checking").PaymentMethodId, scheduled.PaymentMethodID);
-        this.Run("tap \"Harbor Checking\"", "tap \"Delete Account\"");
+        Assert.StartsWith("This payment account is associated", Alert(this.Run("tap \"Harbor Checking\"", "tap \"Delete Account\"")));
         Assert.StartsWith("== PaymentSettingDeletePage", this.Run("answer \"Yes\""));
         this.Run("tap \"Payment Method\"");
         Assert.Contains("link \"Payment Method Visa Everyday (rightarrow)\"", this.Run("tap \"Visa Everyday\""));

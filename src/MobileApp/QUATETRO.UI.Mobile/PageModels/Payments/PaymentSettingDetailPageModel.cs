@@ -178,7 +178,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
             {
                 if (message == ALERT_ACCOUNTASSOCIATED)
                 {
-                    await ConfirmMessage(CONFIRMDELETETITLE, ALERT_CONFIRMDELETEACCOUNT, StringResources.YES, StringResources.NO,
+                    await ConfirmMessage(CONFIRMDELETETITLE, ALERT_ACCOUNTASSOCIATED, StringResources.YES, StringResources.NO,
                             () =>
                             {
                                 LoadPaymentDeleteDetails(SelectedAccount);
