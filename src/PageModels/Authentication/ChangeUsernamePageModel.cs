@@ -36,7 +36,15 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
         {
             Task.Run(async () =>
             {
-                await SendVerificationCode();
+                try
+                {
+                    await SendVerificationCode();
+                }
+                catch (Exception ex)
+                {
+                    IsBusy = false;
+                    AlertHandler.Instance.SendMessage(CreateAlertForMessage(ex.Message));
+                }
             });
         }
 
