@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Input;
 using CALDAZA.UI.Mobile.Models;
 using CALDAZA.UI.Mobile.PageModels.Common;
@@ -40,8 +41,8 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
                     if (response.HttpResponseMessage.ReasonPhrase == "Bad Request")
                     {
                         IsBusy = false;
-                        var responseData = JsonConvert.DeserializeObject<BadRequestError>(await response.HttpResponseMessage.Content.ReadAsStringAsync())?.Errors[0];
-                        Utility.AlertHandler.Instance.SendMessage(new AlertModel() { Title = StringResources.ALERT_TITLE_FORGOTPASSWORD, Message = responseData.err_desc });
+                        var responseData = JsonConvert.DeserializeObject<BadRequestError>(await response.HttpResponseMessage.Content.ReadAsStringAsync())?.Errors?.FirstOrDefault();
+                        Utility.AlertHandler.Instance.SendMessage(new AlertModel() { Title = StringResources.ALERT_TITLE_FORGOTPASSWORD, Message = responseData?.err_desc });
                     }
                     else
                     {
