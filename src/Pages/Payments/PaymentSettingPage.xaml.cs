@@ -90,6 +90,7 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
             base.OnDisappearing();
             _localViewModal.UnsubscribeMailboxNotification();
             _localViewModal.UnsubscribeAnnouncementPopupMessage();
+            _localViewModal.Loaded = true;
         }
     }
 }
