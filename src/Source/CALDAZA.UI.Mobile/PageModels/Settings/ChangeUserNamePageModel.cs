@@ -293,7 +293,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Settings
                 OPUSEmailId = OPUSEmailId
             };
             var apiResponse = await CaldazaServiceHandler.HttpClientJsonBodyPostAsync(JsonConvert.SerializeObject(createRequest), "/Account/AddVerificationEmail", StringResources.ALERT_TITLE_CHANGE_USERNAME, false);
-            if (apiResponse != null)
+            if (apiResponse != null && apiResponse.HttpResponseMessage.IsSuccessStatusCode)
             {
                 IsBusy = false;
                 Device.BeginInvokeOnMainThread(async () =>
