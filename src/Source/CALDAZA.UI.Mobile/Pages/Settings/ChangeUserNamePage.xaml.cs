@@ -67,6 +67,7 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
             base.OnDisappearing();
             vm.UnsubscribeMailboxNotification();
             vm.UnsubscribeAnnouncementPopupMessage();
+            vm.Loaded = true;
         }
     }
 }
