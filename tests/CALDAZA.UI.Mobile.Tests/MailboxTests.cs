@@ -47,8 +47,11 @@ public class MailboxTests : PhoneTest
         Assert.Contains(this.MailOf(Maria, 5).MailDate.ToString("dd-MMM-yyyy h:mm tt") + "\n  Referral RF-24022 was denied", screen);
         Assert.Equal("2", Badge(screen));
         Assert.True(this.MailOf(Maria, 5).IsRead);
+        screen = this.Run("tap \"Back to Inbox\"");
+        Assert.StartsWith("== MailboxPage", screen);
+        Assert.DoesNotContain("< Back", screen);
 
-        screen = this.Run("tap \"View the denial letter\"");
+        screen = this.Run($"tap {N(screen, "Referral RF-24022 was denied")}", "tap \"View the denial letter\"");
         Assert.StartsWith("== ReferralsPage", screen);
         Assert.Contains("Denied Referral", screen);
         Assert.Contains("Referral_RF-24022.pdf", this.Run("tap \"Denial Letter\""));

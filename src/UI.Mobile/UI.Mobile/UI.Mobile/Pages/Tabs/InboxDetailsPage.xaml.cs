@@ -107,7 +107,9 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
 
             MessagingCenter.Unsubscribe<string, bool>("StartAnnouncementCarousel", "isStartAnnouncementCarousel");
 
-            await Navigation.PushAsync(new MailboxPage(_localViewModel));
+            Navigation.InsertPageBefore(new MailboxPage(_localViewModel), Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+            Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+            await Navigation.PopAsync();
         }
 
         protected override bool OnBackButtonPressed()
