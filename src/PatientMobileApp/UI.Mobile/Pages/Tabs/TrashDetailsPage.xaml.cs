@@ -94,7 +94,9 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         {
             _localViewModel.FromDetailsPage = true;
             MessagingCenter.Unsubscribe<string, bool>("StartAnnouncementCarousel", "isStartAnnouncementCarousel");
-            await Navigation.PushAsync(new TrashMailboxPage(_localViewModel));
+            Navigation.InsertPageBefore(new TrashMailboxPage(_localViewModel), Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+            Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+            await Navigation.PopAsync();
         }
         protected override bool OnBackButtonPressed()
         {
