@@ -707,7 +707,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                 var data = await mpiresponse.HttpResponseMessage.Content.ReadAsByteArrayAsync();
                 if (data.Length > 0)
                 {
-                    var fileName = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition.FileName.PdfFileName();
+                    var fileName = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition?.FileName.PdfFileName();
                     DependencyService.Get<IDownloadManager>().Download(data, string.IsNullOrEmpty(fileName) ? ("OneTimeReceipt_" + this.PaymentDue.StatementNumber + ".pdf") : fileName, "AlertMorePage");
                     this.IsBusy = false;
                 }

@@ -1115,7 +1115,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
 
                 if (source.Length != 0)
                 {
-                    string getFileName = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition.FileName.PdfFileName();
+                    string getFileName = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition?.FileName.PdfFileName();
                     var reportFileName = !string.IsNullOrEmpty(getFileName) ? getFileName : "AutoPayReceipt.pdf";
 
                     DependencyService.Get<IDownloadManager>().Download(source, reportFileName, "AlertMorePage");
@@ -1165,7 +1165,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
 
                 if (source.Length != 0)
                 {
-                    string getFileName = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition.FileName.PdfFileName();
+                    string getFileName = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition?.FileName.PdfFileName();
                     var reportFileName = !string.IsNullOrEmpty(getFileName) ? getFileName : "AutoPayReceipt.pdf";
 
                     DependencyService.Get<IDownloadManager>().Download(source, reportFileName, "AlertMorePage");

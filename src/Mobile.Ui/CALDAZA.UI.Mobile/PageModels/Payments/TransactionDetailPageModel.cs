@@ -269,7 +269,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
 
                 if (filebytes.Length != 0)
                 {
-                    var filename = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition.FileName.PdfFileName();
+                    var filename = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition?.FileName.PdfFileName();
                     DependencyService.Get<IDownloadManager>().Download(filebytes, string.IsNullOrEmpty(filename) ? "Statement_" + SelectedActivity.StatementNumber + ".pdf" : filename, "AlertMorePage");
                     IsBusy = false;
                 }

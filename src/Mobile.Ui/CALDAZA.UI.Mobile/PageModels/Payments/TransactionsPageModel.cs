@@ -726,7 +726,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
 
                 if (filebytes.Length != 0)
                 {
-                    var filename = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition.FileName.PdfFileName();
+                    var filename = mpiresponse.HttpResponseMessage.Content.Headers.ContentDisposition?.FileName.PdfFileName();
                     DependencyService.Get<IDownloadManager>().Download(filebytes, string.IsNullOrEmpty(filename) ? "Transaction.pdf" : filename, string.Empty);
                     IsBusy = false;
                 }
