@@ -44,7 +44,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Authentication
 
                 var response = await CaldazaServiceHandler.HttpClientJsonBodyPostAsync(JsonConvert.SerializeObject(request), "/Account/AddVerificationEmail",
                     StringResources.ALERT_TITLE_CHANGE_USERNAME, false);
-                if (response != null)
+                if (response != null && response.HttpResponseMessage.IsSuccessStatusCode)
                 {
                     AlertHandler.Instance.SendMessage(new AlertModel() { Title = StringResources.ALERT_TITLE_CHANGE_USERNAME, Message = StringResources.ALERT_CHANGE_USERNAME_SUCCESSFUL });
                     Device.BeginInvokeOnMainThread(() =>
