@@ -90,7 +90,7 @@ public static class Dates
     }
 }
 
-/// <summary>Answers in the forms the app's service handler reads (api.md §1.5, §1.7).</summary>
+/// <summary>Answers in the forms the app's service handler reads.</summary>
 public static class Res
 {
     public static readonly JsonSerializerOptions Json = new() { PropertyNamingPolicy = null, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull };

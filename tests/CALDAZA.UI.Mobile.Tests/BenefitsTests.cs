@@ -7,7 +7,7 @@ using Xunit;
 namespace CALDAZA.UI.Mobile.Tests;
 
 /// <summary>Home and benefits: the dashboard, eligibility, claims, pension, work history, health and MP3 Network, referrals,
-/// the benefit ID card and the full site (jobs 9-15, 33, 34).</summary>
+/// the benefit ID card and the full site.</summary>
 public class BenefitsTests : PhoneTest
 {
     const string Maria = "maria.testa@example.com", Sam = "sam.reyes@example.com", Leo = "leo.testa@example.com";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CALDAZA.UI.Mobile.Tests;
 
-/// <summary>Payment methods: add (the fund's forms in the HybridWebView), view and edit, delete (jobs 22–24).</summary>
+/// <summary>Payment methods: add (the fund's forms in the HybridWebView), view and edit, delete.</summary>
 public class PaymentMethodTests : PhoneTest
 {
     const string Maria = "maria.testa@example.com";

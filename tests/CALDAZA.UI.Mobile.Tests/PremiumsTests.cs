@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CALDAZA.UI.Mobile.Tests;
 
-/// <summary>Premiums: one-time payment, payment activity, a scheduled payment changed or cancelled, statements (jobs 19, 25-27).</summary>
+/// <summary>Premiums: one-time payment, payment activity, a scheduled payment changed or cancelled, statements.</summary>
 public class PremiumsTests : PhoneTest
 {
     const string Maria = "maria.testa@example.com", Sam = "sam.reyes@example.com", Leo = "leo.testa@example.com";

@@ -4,7 +4,7 @@ namespace CALDAZA.UI.Mobile.Models
 {
     /// <summary>
     /// The member's details typed to find the account (POST /Account/ValidateUser, forgot username, sign up).
-    /// (UserProfile.cs, a first-commit file, holds only the EOBAccessTo enum.)
+    /// (UserProfile.cs holds only the EOBAccessTo enum.)
     /// </summary>
     public class UserProfile
     {

@@ -148,7 +148,7 @@ public static class Account
         });
     }
 
-    /// <summary>Sign-up (api-additions AU1-AU3): the member is found by last name, DOB and SSN, gets a mailed code, then a login.</summary>
+    /// <summary>Sign-up: the member is found by last name, DOB and SSN, gets a mailed code, then a login.</summary>
     static void MapSignup(RouteGroupBuilder anon, Api api)
     {
         var store = api.Store;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the app's back end: the calls of the app's rebuilt features (api-additions.md):
+// Part of the stand-in for the app's back end: the calls of the app's rebuilt features:
 // announcements, dynamic notifications, mailbox, content library, work history, multi-factor authentication settings.
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;

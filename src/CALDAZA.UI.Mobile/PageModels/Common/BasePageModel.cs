@@ -221,7 +221,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Common
 
         #region Menu
         /// <summary>
-        /// Opens the page a menu entry, the header or a mailbox link names (see /work/notes/menu-routes.md).
+        /// Opens the page a menu entry, the header or a mailbox link names.
         /// </summary>
         public void OnMenuTap(object menu)
         {
