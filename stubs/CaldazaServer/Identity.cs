@@ -192,8 +192,7 @@ public sealed class Identity
             client = Uri.UnescapeDataString(Encoding.UTF8.GetString(Convert.FromBase64String(basic.Substring(6).Trim())).Split(':')[0]);
         if (client != ClientId) return Error("invalid_client");
         if (form["grant_type"] != "authorization_code") return Error("unsupported_grant_type");
-        var code = form["code"].ToString();
-        if (!this._codes.Remove(code, out var g) || g.Expires < DateTime.UtcNow) return Error("invalid_grant", "Unknown or expired code");
+        if (!this._codes.Remove(form["code"].ToString(), out var g) || g.Expires < DateTime.UtcNow) return Error("invalid_grant", "Unknown or expired code");
         if (g.RedirectUri != form["redirect_uri"]) return Error("invalid_grant", "redirect_uri does not match");
         var verifier = form["code_verifier"].ToString();
         if (string.IsNullOrEmpty(verifier) || B64(SHA256.HashData(Encoding.ASCII.GetBytes(verifier))) != g.Challenge) return Error("invalid_grant", "PKCE check failed");

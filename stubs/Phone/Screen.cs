@@ -54,8 +54,7 @@ sealed class ScreenWriter(Phone phone)
         }
         if (browser != null)
         {
-            var url = browser.Doc?.Url;
-            this._text.AppendLine($"== Browser: {browser.Doc?.Title ?? "loading"} ({url?.GetLeftPart(UriPartial.Path)}) ==");
+            this._text.AppendLine($"== Browser: {browser.Doc?.Title ?? "loading"} ({browser.Doc?.Url?.GetLeftPart(UriPartial.Path)}) ==");
             this.WritePage(browser, 0);
         }
         else

@@ -152,8 +152,7 @@ namespace Xamarin.Forms
 
         void Evaluate(BindableObject bindable)
         {
-            bool matches = Matches(bindable.GetValue(this._watched), this.Value);
-            if (!matches) { this.Restore(bindable); return; }
+            if (!Matches(bindable.GetValue(this._watched), this.Value)) { this.Restore(bindable); return; }
             if (this._applied.ContainsKey(bindable)) return;
             this._applied[bindable] = this.Setters.Where(s => s.Property != null)
                 .Select(s => new KeyValuePair<BindableProperty, object>(s.Property, bindable.GetValue(s.Property))).ToList();

@@ -62,8 +62,7 @@ namespace CALDAZA.UI.Mobile.Utility
         /// </summary>
         public bool hasPersonType(string personType)
         {
-            string personTypes = this.Session?.personTypes ?? string.Empty;
-            return personTypes.Split(',').Any(type => string.Equals(type.Trim(), personType, StringComparison.OrdinalIgnoreCase));
+            return (this.Session?.personTypes ?? string.Empty).Split(',').Any(type => string.Equals(type.Trim(), personType, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>

@@ -385,8 +385,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Common
             {
                 return false;
             }
-            string json = await response.HttpResponseMessage.Content.ReadAsStringAsync();
-            this.AnnouncementDetails = JsonConvert.DeserializeObject<List<AnnouncementModel>>(json) ?? new List<AnnouncementModel>();
+            this.AnnouncementDetails = JsonConvert.DeserializeObject<List<AnnouncementModel>>(await response.HttpResponseMessage.Content.ReadAsStringAsync()) ?? new List<AnnouncementModel>();
             return this.AnnouncementDetails.Count > 0;
         }
 
@@ -507,8 +506,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Common
             {
                 return false;
             }
-            string json = await response.HttpResponseMessage.Content.ReadAsStringAsync();
-            this._dynamicNotifications = JsonConvert.DeserializeObject<List<AnnouncementModel>>(json) ?? new List<AnnouncementModel>();
+            this._dynamicNotifications = JsonConvert.DeserializeObject<List<AnnouncementModel>>(await response.HttpResponseMessage.Content.ReadAsStringAsync()) ?? new List<AnnouncementModel>();
             this.ShowDynamicNotificationAt(0);
             return this._dynamicNotifications.Count > 0;
         }

@@ -355,7 +355,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Settings
             if (response != null)
             {
                 String result = await response.HttpResponseMessage.Content.ReadAsStringAsync();
-                ConfigurationModel[] configuration = ((ObservableCollection<ConfigurationModel>)JsonConvert.DeserializeObject<ObservableCollection<ConfigurationModel>>(result))
+                ConfigurationModel[] configuration = JsonConvert.DeserializeObject<ObservableCollection<ConfigurationModel>>(result)
                                                     .Where(setting => setting.Code == "SHOW_MP3_MENU").ToArray();
                 if(configuration != null && configuration.Length > 0 && !System.String.IsNullOrEmpty(configuration[0].CurrentSetting))
                 {
@@ -374,8 +374,8 @@ namespace CALDAZA.UI.Mobile.PageModels.Settings
                 {
                     IsShowReferralMenu = false;
                 }
-                ConfigurationModel[] configEOBConfiguration = ((ObservableCollection<ConfigurationModel>)JsonConvert.DeserializeObject<
-                                                            ObservableCollection<ConfigurationModel>>(result)).Where(setting => setting.Code == "EOB_VENDOR").ToArray();
+                ConfigurationModel[] configEOBConfiguration = JsonConvert.DeserializeObject<
+                                                            ObservableCollection<ConfigurationModel>>(result).Where(setting => setting.Code == "EOB_VENDOR").ToArray();
                 if (configEOBConfiguration != null && configEOBConfiguration.Length > 0 && !System.String.IsNullOrEmpty(configEOBConfiguration[0].CurrentSetting))
                 {
                     EOBSetting eobSetting = JsonConvert.DeserializeObject<EOBSetting>(configEOBConfiguration[0].CurrentSetting.Trim());
