@@ -35,7 +35,7 @@ public class SignedOutTests : PhoneTest
         screen = this.Run("type \"UsernameEntry\" Oliver.B@Example.com", "tap \"Next\"");
         Assert.Contains($"link \"(radiobuttonchecked) {Oliver}\"", screen);
         screen = this.Run("tap \"oliver.b@example.com\"", "tap \"Continue\"");
-        Assert.Contains(string.Format(Text("ALERT_VERIFICATION_SENT"), "30"), screen);
+        Assert.Contains(string.Format(Text("ALERT_VERIFICATION_SENT"), this.Store.ResetCodeMinutes), screen);
         Assert.Contains("\"mailEntry\": oliver.b@example.com", this.Run("answer \"OK\""));
         var member = this.Store.Identify("Brandt", new DateTime(1985, 2, 28), "900111008");
         Assert.Equal("oliver.b@example.com", member.OpusEmail);
@@ -81,7 +81,7 @@ public class SignedOutTests : PhoneTest
     public async Task VerifyCodeFinishesTheRegistrationAndTheAccountSignsIn()
     {
         var member = this.Store.Identify("Brandt", new DateTime(1985, 2, 28), "900111008");
-        var code = this.Store.NewCode("signup", member, 30);
+        var code = this.Store.NewCode("signup", member, this.Store.ResetCodeMinutes);
         code.Email = Oliver;
         await this.Start();
         var screen = this.Run("tap \"Verify Code\"", $"type \"mailEntry\" {Oliver}", "type \"verificationcode\" 000000",
@@ -104,7 +104,7 @@ public class SignedOutTests : PhoneTest
         var screen = this.Run("tap \"Forgot password?\"", "type 1 nobody@example.com", "tap \"Send Verification Email\"");
         Assert.Contains("The email address you entered is not registered.", screen);
         screen = this.Run("answer \"OK\"", "type 1 Maria.Testa@example.com", "tap \"Send Verification Email\"");
-        Assert.Contains(string.Format(Text("ALERT_VERIFICATION_SENT"), "30"), screen);
+        Assert.Contains(string.Format(Text("ALERT_VERIFICATION_SENT"), this.Store.ResetCodeMinutes), screen);
         screen = this.Run("answer \"OK\"", $"type \"verificationcode\" {this.MailedCode(Maria)}", $"type \"NewPassword\" {Strong}",
             $"type \"ConfirmPassword\" {Strong}", "date 5 1978-04-12", "type \"ssnEntry\" 900111002", "tap \"Reset Password\"");
         Assert.Contains("The date of birth or SSN does not match our records.", screen);

@@ -432,7 +432,7 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
             arrow.Children.Add(new Image { WidthRequest = 20, HeightRequest = 20, Style = (Style)GetStaticResource("Image_Right_Arrow") });
             row.Children.Add(arrow, 3, 0);
 
-            row.Children.Add(new BoxView { Color = Color.FromRgb(211, 211, 211), HeightRequest = 1, Margin = new Thickness(0, 0, 15, 0) }, 0, 4, 1, 2);
+            row.Children.Add(new BoxView { Color = Color.LightGray, HeightRequest = 1, Margin = new Thickness(0, 0, 15, 0) }, 0, 4, 1, 2);
             return new ViewCell { View = row };
         }
 
