@@ -84,8 +84,8 @@ public sealed class Identity
 
     public void Map(WebApplication app)
     {
-        var id = app.MapGroup("/identity");
-        id.MapGet("/.well-known/openid-configuration", () => Results.Json(new JsonObject
+        var routes = app.MapGroup("/identity");
+        routes.MapGet("/.well-known/openid-configuration", () => Results.Json(new JsonObject
         {
             ["issuer"] = this.Issuer,
             ["jwks_uri"] = this.Issuer + "/.well-known/openid-configuration/jwks",
@@ -104,26 +104,26 @@ public sealed class Identity
             ["token_endpoint_auth_methods_supported"] = new JsonArray("none", "client_secret_post", "client_secret_basic"),
             ["frontchannel_logout_supported"] = false,
         }));
-        id.MapGet("/.well-known/openid-configuration/jwks", () =>
+        routes.MapGet("/.well-known/openid-configuration/jwks", () =>
         {
             var k = this._rsa.ExportParameters(false);
             return Results.Json(new { keys = new[] { new { kty = "RSA", use = "sig", kid = this._kid, alg = "RS256", e = B64(k.Exponent), n = B64(k.Modulus) } } });
         });
-        id.MapGet("/connect/authorize", (HttpContext h) => this.Authorize(h, h.Request.Query.ToDictionary(q => q.Key, q => q.Value.ToString()), null, null));
-        id.MapPost("/connect/authorize", async (HttpContext h) =>
+        routes.MapGet("/connect/authorize", (HttpContext h) => this.Authorize(h, h.Request.Query.ToDictionary(q => q.Key, q => q.Value.ToString()), null, null));
+        routes.MapPost("/connect/authorize", async (HttpContext h) =>
         {
             var form = await h.Request.ReadFormAsync();
             var fields = form.Where(f => f.Key != "Username" && f.Key != "Password").ToDictionary(f => f.Key, f => f.Value.ToString());
             return this.Authorize(h, fields, form["Username"].ToString(), form["Password"].ToString());
         });
-        id.MapPost("/connect/token", (Func<HttpContext, Task<IResult>>)this.Token);
-        id.MapMethods("/connect/userinfo", new[] { "GET", "POST" }, (HttpContext h) =>
+        routes.MapPost("/connect/token", (Func<HttpContext, Task<IResult>>)this.Token);
+        routes.MapMethods("/connect/userinfo", new[] { "GET", "POST" }, (HttpContext h) =>
         {
             var m = this.Authenticate(h);
             return m == null ? Results.Unauthorized()
                 : Results.Json(new { sub = m.UserId, name = m.FullName, email = m.UserName, preferred_username = m.UserName, employeeName = m.FullName, mpid = m.MPID });
         });
-        id.MapMethods("/connect/endsession", new[] { "GET", "POST" }, async (HttpContext h) =>
+        routes.MapMethods("/connect/endsession", new[] { "GET", "POST" }, async (HttpContext h) =>
         {
             var src = h.Request.HasFormContentType ? (IEnumerable<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>>)await h.Request.ReadFormAsync() : h.Request.Query;
             IEnumerable<string> All(string k) => src.Where(kv => kv.Key == k).SelectMany(kv => kv.Value.ToArray()).Where(v => !string.IsNullOrEmpty(v));

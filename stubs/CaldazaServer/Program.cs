@@ -46,7 +46,7 @@ public static class CaldazaServerHost
         });
         app.UseRouting();
 
-        var ctx = new Api(store, identity, outbox, baseUrl);
+        var api = new Api(store, identity, outbox, baseUrl);
         identity.Map(app);
         var anon = app.MapGroup("/api");
         var auth = app.MapGroup("/api").AddEndpointFilter(async (f, next) =>
@@ -57,12 +57,12 @@ public static class CaldazaServerHost
             f.HttpContext.Items["member"] = m;
             return await next(f);
         });
-        Account.Map(anon, auth, ctx);
-        Configuration.Map(anon, auth, ctx);
-        Payment.Map(auth, ctx);
-        Health.Map(auth, ctx);
-        Features.Map(anon, auth, ctx);
-        Site.Map(app, ctx);
+        Account.Map(anon, auth, api);
+        Configuration.Map(anon, auth, api);
+        Payment.Map(auth, api);
+        Health.Map(auth, api);
+        Features.Map(anon, auth, api);
+        Site.Map(app, api);
 
         await app.StartAsync();
         return new RunningServer(app, store, outbox, port, baseUrl);

@@ -46,7 +46,7 @@ public sealed class Store
 
     public int NextId() => ++this._nextId;
 
-    public static string Random(int digits) => string.Concat(Enumerable.Range(0, digits).Select(_ => RandomNumberGenerator.GetInt32(10)));
+    public static string RandomDigits(int digits) => string.Concat(Enumerable.Range(0, digits).Select(_ => RandomNumberGenerator.GetInt32(10)));
 
     static readonly JsonSerializerOptions SeedOptions = new()
     {
@@ -90,7 +90,7 @@ public sealed class Store
     public Code NewCode(string purpose, Member m, int minutes, int digits = 6)
     {
         this.Codes.RemoveAll(c => c.Purpose == purpose && c.EmpId == m.EmpId);
-        var code = new Code { Value = Random(digits), Purpose = purpose, EmpId = m.EmpId, Expires = DateTime.Now.AddMinutes(minutes) };
+        var code = new Code { Value = RandomDigits(digits), Purpose = purpose, EmpId = m.EmpId, Expires = DateTime.Now.AddMinutes(minutes) };
         this.Codes.Add(code);
         return code;
     }
@@ -171,7 +171,7 @@ public sealed class Store
         bool ok = method != null && method.Status == "Active" && !method.IsExpired;
         t.PaymentStatus = ok ? (day < DateTime.Today ? "Paid" : "Pending") : "Failed";
         t.PaymentDate = day;
-        t.TransactionID = ok ? "TX" + Random(9) : "";
+        t.TransactionID = ok ? "TX" + RandomDigits(9) : "";
         t.FailureReason = ok ? null : method == null || method.Status != "Active" ? "Payment method removed" : "Card expired";
     }
 

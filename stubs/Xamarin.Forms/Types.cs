@@ -55,8 +55,8 @@ namespace Xamarin.Forms
 
         public string ToHex()
         {
-            int C(double v) => (int)Math.Round(v * 255);
-            return $"#{C(this.A):X2}{C(this.R):X2}{C(this.G):X2}{C(this.B):X2}";
+            int ToByte(double v) => (int)Math.Round(v * 255);
+            return $"#{ToByte(this.A):X2}{ToByte(this.R):X2}{ToByte(this.G):X2}{ToByte(this.B):X2}";
         }
 
         public static readonly Color Transparent = FromRgba(255, 255, 255, 0);
@@ -75,8 +75,8 @@ namespace Xamarin.Forms
         public static implicit operator System.Drawing.Color(Color color)
         {
             if (color.IsDefault) return System.Drawing.Color.Empty;
-            int C(double v) => (int)Math.Round(v * 255);
-            return System.Drawing.Color.FromArgb(C(color.A), C(color.R), C(color.G), C(color.B));
+            int ToByte(double v) => (int)Math.Round(v * 255);
+            return System.Drawing.Color.FromArgb(ToByte(color.A), ToByte(color.R), ToByte(color.G), ToByte(color.B));
         }
 
         public bool Equals(Color other) => this._isDefault == other._isDefault && (this._isDefault || (this.R == other.R && this.G == other.G && this.B == other.B && this.A == other.A));

@@ -24,10 +24,10 @@ public class MailboxTests : PhoneTest
 
     /// <summary>The number of the first element whose line holds <paramref name="text"/>, plus <paramref name="skip"/>
     /// (a mailbox row is followed by its check box, read/unread or restore icon, and trash icon).</summary>
-    static int N(string screen, string text, int skip = 0) =>
+    static int Num(string screen, string text, int skip = 0) =>
         int.Parse(Regex.Match(screen.Split('\n').First(l => l.Contains(text) && l.Contains('[')), @"\[(\d+)\]").Groups[1].Value) + skip;
 
-    static string Footer(string screen, string icon) => $"tap {N(screen[screen.IndexOf("Select All")..], icon)}";
+    static string Footer(string screen, string icon) => $"tap {Num(screen[screen.IndexOf("Select All")..], icon)}";
 
     static string Badge(string screen) => Regex.Match(screen, "link \"Mailbox\"\\n\\s+(\\d+)\\n").Groups[1].Value;
 
@@ -38,11 +38,11 @@ public class MailboxTests : PhoneTest
         Assert.Equal("3", Badge(screen));
         screen = this.Run("tap \"Mailbox\"");
         Assert.StartsWith("== MailboxPage", screen);
-        Assert.Contains($"[{N(screen, "Referral RF-24022 was denied", 2)}] link (isunreadmailboxicon)", screen);
-        Assert.Contains($"[{N(screen, "Claim CL24000117 processed", 2)}] link (isreadmailboxicon)", screen);
+        Assert.Contains($"[{Num(screen, "Referral RF-24022 was denied", 2)}] link (isunreadmailboxicon)", screen);
+        Assert.Contains($"[{Num(screen, "Claim CL24000117 processed", 2)}] link (isreadmailboxicon)", screen);
         Assert.DoesNotContain("Old newsletter", screen);
 
-        screen = this.Run($"tap {N(screen, "Referral RF-24022 was denied")}");
+        screen = this.Run($"tap {Num(screen, "Referral RF-24022 was denied")}");
         Assert.StartsWith("== InboxDetailsPage", screen);
         Assert.Contains(this.MailOf(Maria, 5).MailDate.ToString("dd-MMM-yyyy h:mm tt") + "\n  Referral RF-24022 was denied", screen);
         Assert.Equal("2", Badge(screen));
@@ -51,7 +51,7 @@ public class MailboxTests : PhoneTest
         Assert.StartsWith("== MailboxPage", screen);
         Assert.DoesNotContain("< Back", screen);
 
-        screen = this.Run($"tap {N(screen, "Referral RF-24022 was denied")}", "tap \"View the denial letter\"");
+        screen = this.Run($"tap {Num(screen, "Referral RF-24022 was denied")}", "tap \"View the denial letter\"");
         Assert.StartsWith("== ReferralsPage", screen);
         Assert.Contains("Denied Referral", screen);
         Assert.Contains("Referral_RF-24022.pdf", this.Run("tap \"Denial Letter\""));
@@ -61,14 +61,14 @@ public class MailboxTests : PhoneTest
     public async Task MessagesAreMarkedDeletedRestoredAndDeletedForEver()
     {
         var screen = await this.Open(Maria, "Mailbox");
-        screen = this.Run($"tap {N(screen, "Claim CL24000117 processed", 2)}");
+        screen = this.Run($"tap {Num(screen, "Claim CL24000117 processed", 2)}");
         Assert.False(this.MailOf(Maria, 3).IsRead);
-        Assert.Contains($"[{N(screen, "Claim CL24000117 processed", 2)}] link (isunreadmailboxicon)", screen);
-        screen = this.Run($"tap {N(screen, "Action needed: premium due", 3)}");
+        Assert.Contains($"[{Num(screen, "Claim CL24000117 processed", 2)}] link (isunreadmailboxicon)", screen);
+        screen = this.Run($"tap {Num(screen, "Action needed: premium due", 3)}");
         Assert.True(this.MailOf(Maria, 2).IsDeleted);
         Assert.DoesNotContain("Action needed", screen);
         Assert.Equal("3", Badge(screen));
-        screen = this.Run($"tap {N(screen, "Claim CL24000117 processed", 1)}", $"tap {N(screen, "Your referral RF-24017", 1)}");
+        screen = this.Run($"tap {Num(screen, "Claim CL24000117 processed", 1)}", $"tap {Num(screen, "Your referral RF-24017", 1)}");
         screen = this.Run(Footer(screen, "(isreadmailboxicon)"));
         Assert.True(this.MailOf(Maria, 3).IsRead && this.MailOf(Maria, 1).IsRead);
         Assert.Equal("1", Badge(screen));
@@ -76,11 +76,11 @@ public class MailboxTests : PhoneTest
         screen = this.Run("tap \"Trash\"");
         Assert.StartsWith("== TrashMailboxPage", screen);
         Assert.Contains("Action needed: premium due", screen);
-        screen = this.Run($"tap {N(screen, "Action needed: premium due", 2)}");
+        screen = this.Run($"tap {Num(screen, "Action needed: premium due", 2)}");
         Assert.False(this.MailOf(Maria, 2).IsDeleted);
         Assert.DoesNotContain("Action needed", screen);
         Assert.Equal("2", Badge(screen));
-        screen = this.Run($"tap {N(screen, "Old newsletter", 3)}");
+        screen = this.Run($"tap {Num(screen, "Old newsletter", 3)}");
         Assert.Contains(Text("ALERT_MAIL_DELETE_FOREVER"), screen);
         screen = this.Run("answer \"Yes\"");
         Assert.True(this.MailOf(Maria, 6).IsPurged);
@@ -102,7 +102,7 @@ public class MailboxTests : PhoneTest
         Assert.Contains("link \"(UnreadBar) Claim CL24000117", screen);
         Assert.Contains("link \"You are eligible", screen);
 
-        screen = this.Run($"pick {N(screen, "picker")} Claims");
+        screen = this.Run($"pick {Num(screen, "picker")} Claims");
         Assert.Single(Regex.Matches(screen, "button \"Go\""));
         screen = this.Run("tap \"Mark as read\"");
         Assert.False(maria.Notifications.Single(n => n.Id == 2).IsRead);
@@ -112,7 +112,7 @@ public class MailboxTests : PhoneTest
         Assert.True(maria.Notifications.Single(n => n.Id == 2).IsRead);
         Assert.Contains("link \"Claim CL24000117", screen);
 
-        screen = this.Run($"pick {N(screen, "picker")} All", "tap \"Select all\"", "tap \"Mark as unread\"");
+        screen = this.Run($"pick {Num(screen, "picker")} All", "tap \"Select all\"", "tap \"Mark as unread\"");
         Assert.All(maria.Notifications, n => Assert.False(n.IsRead));
         Assert.Equal(5, Regex.Matches(screen, "link \"\\(UnreadBar\\)").Count);
     }
@@ -127,7 +127,7 @@ public class MailboxTests : PhoneTest
         var screen = await this.Open(Maria, "Mailbox");
         if (box == "Trash") screen = this.Run("tap \"Trash\"");
         var message = this.Store.ByUserName(Maria).Mail.Single(m => m.MailBody.Contains(">" + link + "<"));
-        screen = this.Run($"tap {N(screen, message.MailSubject)}", $"tap \"{link}\"");
+        screen = this.Run($"tap {Num(screen, message.MailSubject)}", $"tap \"{link}\"");
         Assert.StartsWith(string.Format(expected, this.Server.BaseUrl), screen);
     }
 
@@ -168,7 +168,7 @@ public class MailboxTests : PhoneTest
         Assert.DoesNotContain(this.Store.ByUserName(Maria).Mail, m => m.IsDeleted && m.MailId != 6);
 
         this.MailOf(Maria, 3).IsPurged = true;
-        screen = this.Run($"tap {N(screen, "Claim CL24000117 processed", 3)}");
+        screen = this.Run($"tap {Num(screen, "Claim CL24000117 processed", 3)}");
         Assert.Contains("The message no longer exists.", screen);
         Assert.False(this.MailOf(Maria, 3).IsDeleted);
         screen = this.Run("answer \"OK\"");

@@ -16,7 +16,7 @@ public class PaymentMethodTests : PhoneTest
     PaymentMethod Method(string nick) => this.Store.ByUserName(Maria).PaymentMethods.Single(p => p.NickName == nick);
 
     /// <summary>The number the screen gives the first element of a kind ("entry", "switch", "link (cardexpiredicon)").</summary>
-    static string N(string screen, string what) => Regex.Match(screen, @"\[(\d+)\] " + Regex.Escape(what)).Groups[1].Value;
+    static string Num(string screen, string what) => Regex.Match(screen, @"\[(\d+)\] " + Regex.Escape(what)).Groups[1].Value;
 
     /// <summary>The open alert's message, or null.</summary>
     static string Alert(string screen) => Regex.Match(screen, @"^-- alert: .*--\n  (.*)\n", RegexOptions.Multiline) is { Success: true } m ? m.Groups[1].Value : null;
@@ -57,8 +57,8 @@ public class PaymentMethodTests : PhoneTest
         var screen = this.Run("tap \"Harbor Checking\"");
         Assert.Contains("Account Number\n  XXXXX4321\n  Default Payment Option\n  No", screen);
         screen = this.Run("tap \"Edit\"");
-        this.Run($"type {N(screen, "entry")} Home Checking");
-        Assert.Equal("Another account is already set as default. Do you want to change it?", Alert(this.Run($"toggle {N(screen, "switch")}")));
+        this.Run($"type {Num(screen, "entry")} Home Checking");
+        Assert.Equal("Another account is already set as default. Do you want to change it?", Alert(this.Run($"toggle {Num(screen, "switch")}")));
         this.Run("answer \"Yes\"");
         screen = this.Run("tap \"Update\"");
         Assert.Equal("Account updated successfully", Alert(screen));
@@ -145,7 +145,7 @@ public class PaymentMethodTests : PhoneTest
         await this.OpenSettings();
         this.Run("tap \"Old MasterCard\"");
         var screen = this.Run("tap \"Edit\"");
-        this.Run($"type {N(screen, "entry")} {nick}");
+        this.Run($"type {Num(screen, "entry")} {nick}");
         screen = this.Run("tap \"Update\"");
         Assert.Equal(message, Alert(screen));
         Assert.StartsWith("== PaymentSettingEditPage", screen);
@@ -159,9 +159,9 @@ public class PaymentMethodTests : PhoneTest
         Assert.Matches(@"row: Visa Everyday[^\n]*\n.*\n    \[\d+\] link \(cardexpiresoonicon\)", screen);
         Assert.Matches(@"row: Old MasterCard[^\n]*\n    \[\d+\] link \(cardexpiredicon\)", screen);
         Assert.DoesNotMatch(@"row: Harbor Checking[^\n]*\n.*\n.*card", screen);
-        Assert.Equal(Text("ALERT_CREDIT_CARD_EXPIRED_REASON"), Alert(this.Run($"tap {N(screen, "link (cardexpiredicon)")}")));
+        Assert.Equal(Text("ALERT_CREDIT_CARD_EXPIRED_REASON"), Alert(this.Run($"tap {Num(screen, "link (cardexpiredicon)")}")));
         this.Run("answer \"OK\"");
-        Assert.Equal(Text("ALERT_CREDIT_CARD_EXPIRES_SOON_REASON"), Alert(this.Run($"tap {N(screen, "link (cardexpiresoonicon)")}")));
+        Assert.Equal(Text("ALERT_CREDIT_CARD_EXPIRES_SOON_REASON"), Alert(this.Run($"tap {Num(screen, "link (cardexpiresoonicon)")}")));
     }
 
     [Fact]

@@ -29,8 +29,8 @@ public static class Features
         IResult Dismiss(HttpContext h, int id, Func<Member, List<int>> list)
         {
             if (!store.DynamicNotifications.Any(a => a.I("Id") == id)) return Res.Bad("NotificationNotFound", "The notice no longer exists.");
-            var l = list(Api.Me(h));
-            if (!l.Contains(id)) l.Add(id);
+            var ids = list(Api.Me(h));
+            if (!ids.Contains(id)) ids.Add(id);
             return Res.True;
         }
         auth.MapPost("/Announcement/AcknowledgeNotification/{id:int}", (HttpContext h, int id) => Dismiss(h, id, m => m.AcknowledgedNotifications));

@@ -47,11 +47,11 @@ public static class Site
                     new JsonObject { ["CallBackType"] = "alert", ["PaymentMethodType"] = kind, ["Message"] = errors[0].Code });
             var token = "tok_" + Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(12)).ToLowerInvariant();
             store.PaymentTokens[token] = new PaymentToken { EmpId = member.EmpId, Method = method };
-            string F(string k) => Clean(v.GetValueOrDefault(k));
+            string Field(string k) => Clean(v.GetValueOrDefault(k));
             var cb = new JsonObject
             {
-                ["CallBackType"] = "success", ["PaymentMethodType"] = kind, ["Token"] = token, ["NickName"] = F("NickName"), ["isDefault"] = Checked(v, "IsDefault"),
-                ["StreetAddress"] = F("StreetAddress"), ["Locality"] = F("Locality"), ["Region"] = F("Region"), ["CountryName"] = F("CountryName"), ["PostalCode"] = F("PostalCode"),
+                ["CallBackType"] = "success", ["PaymentMethodType"] = kind, ["Token"] = token, ["NickName"] = Field("NickName"), ["isDefault"] = Checked(v, "IsDefault"),
+                ["StreetAddress"] = Field("StreetAddress"), ["Locality"] = Field("Locality"), ["Region"] = Field("Region"), ["CountryName"] = Field("CountryName"), ["PostalCode"] = Field("PostalCode"),
             };
             return Res.Html($"<h1>Account details verified</h1><p>{Res.Enc(method.NickName)} ({Res.Enc(method.AccountNumber)}) is being added to your payment accounts.</p>" + Callback(cb), "Verified");
         });
@@ -150,77 +150,77 @@ public static class Site
     static (List<(string Code, string Text)> Errors, PaymentMethod Method) Check(string kind, Dictionary<string, string> v, Member member)
     {
         var codes = new List<string>();
-        string F(string k) => v.GetValueOrDefault(k)?.Trim() ?? "";
+        string Field(string k) => v.GetValueOrDefault(k)?.Trim() ?? "";
         void Need(bool ok, string code) { if (!ok && !codes.Contains(code)) codes.Add(code); }
         bool Alpha(string s) => Regex.IsMatch(s, @"^[A-Za-z][A-Za-z .'-]*$");
         if (member == null) codes.Add(kind == "bankaccount" ? "invalidcode" : "invaliddetails");
-        var m = new PaymentMethod { Status = "Active" };
+        var method = new PaymentMethod { Status = "Active" };
 
         if (kind == "creditcard")
         {
-            var number = Regex.Replace(F("CardNumber"), @"[\s-]", "");
-            Need(number != "", "reqnumber"); Need(F("SecurityCode") != "", "reqcvv");
-            Need(F("ExpirationMonth") != "", "reqexpirationMonth"); Need(F("ExpirationYear") != "", "reqexpirationYear");
+            var number = Regex.Replace(Field("CardNumber"), @"[\s-]", "");
+            Need(number != "", "reqnumber"); Need(Field("SecurityCode") != "", "reqcvv");
+            Need(Field("ExpirationMonth") != "", "reqexpirationMonth"); Need(Field("ExpirationYear") != "", "reqexpirationYear");
             if (number != "")
             {
                 Need(Regex.IsMatch(number, @"^\d{13,19}$") && Luhn(number), "number");
                 Need(Brand(number) != "Restricted", "restrictedcard");
             }
-            if (F("SecurityCode") != "") Need(Regex.IsMatch(F("SecurityCode"), Brand(number) == "American Express" ? @"^\d{4}$" : @"^\d{3}$"), "cvv");
-            int.TryParse(F("ExpirationMonth"), out var month);
-            int.TryParse(F("ExpirationYear"), out var year);
+            if (Field("SecurityCode") != "") Need(Regex.IsMatch(Field("SecurityCode"), Brand(number) == "American Express" ? @"^\d{4}$" : @"^\d{3}$"), "cvv");
+            int.TryParse(Field("ExpirationMonth"), out var month);
+            int.TryParse(Field("ExpirationYear"), out var year);
             if (year is > 0 and < 100) year += 2000;
-            if (F("ExpirationMonth") != "") Need(month is >= 1 and <= 12, "expirationMonth");
-            if (F("ExpirationYear") != "")
+            if (Field("ExpirationMonth") != "") Need(month is >= 1 and <= 12, "expirationMonth");
+            if (Field("ExpirationYear") != "")
             {
                 Need(year >= DateTime.Today.Year && year <= DateTime.Today.Year + 20, "expirationYear");
                 Need(!(year == DateTime.Today.Year && month is >= 1 and <= 12 && month < DateTime.Today.Month), "expirationMonth");
             }
-            Need(F("CardholderName") != "", "cardname");
-            if (F("CardholderName") != "") Need(Alpha(F("CardholderName")), "alpha");
-            Need(F("PostalCode") != "", "postalcode");
-            Need(F("StreetAddress") != "", "streetaddress"); Need(F("Locality") != "", "city"); Need(F("Region") != "", "state");
-            m.PaymentType = "CreditCard"; m.CardType = Brand(number); m.AccountHolderName = F("CardholderName");
-            m.AccountNumber = "XXXX-XXXX-XXXX-" + (number.Length >= 4 ? number[^4..] : number);
-            m.ExpirationDate = $"{month:D2}/{year}";
+            Need(Field("CardholderName") != "", "cardname");
+            if (Field("CardholderName") != "") Need(Alpha(Field("CardholderName")), "alpha");
+            Need(Field("PostalCode") != "", "postalcode");
+            Need(Field("StreetAddress") != "", "streetaddress"); Need(Field("Locality") != "", "city"); Need(Field("Region") != "", "state");
+            method.PaymentType = "CreditCard"; method.CardType = Brand(number); method.AccountHolderName = Field("CardholderName");
+            method.AccountNumber = "XXXX-XXXX-XXXX-" + (number.Length >= 4 ? number[^4..] : number);
+            method.ExpirationDate = $"{month:D2}/{year}";
         }
         else if (kind == "bankaccount")
         {
-            Need(F("FirstName") != "", "firstname"); Need(F("LastName") != "", "lastname");
-            if (F("FirstName") != "" && F("LastName") != "") Need(Alpha(F("FirstName")) && Alpha(F("LastName")), "alpha");
-            Need(F("RoutingNumber") != "", "routingnumber"); Need(F("AccountNumber") != "", "accountnumber");
-            Need(F("ConfirmAccountNumber") != "", "confirmaccountnumber");
-            if (F("RoutingNumber") != "") Need(Aba(F("RoutingNumber")), "validroutingnumber");
-            if (F("AccountNumber") != "")
+            Need(Field("FirstName") != "", "firstname"); Need(Field("LastName") != "", "lastname");
+            if (Field("FirstName") != "" && Field("LastName") != "") Need(Alpha(Field("FirstName")) && Alpha(Field("LastName")), "alpha");
+            Need(Field("RoutingNumber") != "", "routingnumber"); Need(Field("AccountNumber") != "", "accountnumber");
+            Need(Field("ConfirmAccountNumber") != "", "confirmaccountnumber");
+            if (Field("RoutingNumber") != "") Need(Aba(Field("RoutingNumber")), "validroutingnumber");
+            if (Field("AccountNumber") != "")
             {
-                Need(Regex.IsMatch(F("AccountNumber"), @"^\d+$"), "numeric");
-                Need(Regex.IsMatch(F("AccountNumber"), @"^\d{4,17}$"), "validaccountnumber");
-                if (F("ConfirmAccountNumber") != "")
+                Need(Regex.IsMatch(Field("AccountNumber"), @"^\d+$"), "numeric");
+                Need(Regex.IsMatch(Field("AccountNumber"), @"^\d{4,17}$"), "validaccountnumber");
+                if (Field("ConfirmAccountNumber") != "")
                 {
-                    Need(F("ConfirmAccountNumber").Length == F("AccountNumber").Length, "numberlengthmissmatch");
-                    Need(F("ConfirmAccountNumber") == F("AccountNumber"), "numbermissmatch");
+                    Need(Field("ConfirmAccountNumber").Length == Field("AccountNumber").Length, "numberlengthmissmatch");
+                    Need(Field("ConfirmAccountNumber") == Field("AccountNumber"), "numbermissmatch");
                 }
             }
-            Need(F("AccountType").ToLowerInvariant() is "checking" or "savings", "accounttype");
-            Need(F("OwnershipType").ToLowerInvariant() is "personal" or "business", "ownershipType");
-            Need(F("StreetAddress") != "", "billingstreetaddress"); Need(F("Locality") != "", "billingextendedaddress");
-            Need(F("Region") != "", "billingregion"); Need(F("CountryName") != "", "billingcountry"); Need(F("PostalCode") != "", "billingpostalcode");
+            Need(Field("AccountType").ToLowerInvariant() is "checking" or "savings", "accounttype");
+            Need(Field("OwnershipType").ToLowerInvariant() is "personal" or "business", "ownershipType");
+            Need(Field("StreetAddress") != "", "billingstreetaddress"); Need(Field("Locality") != "", "billingextendedaddress");
+            Need(Field("Region") != "", "billingregion"); Need(Field("CountryName") != "", "billingcountry"); Need(Field("PostalCode") != "", "billingpostalcode");
             Need(Checked(v, "Authorize"), "IAgreee");
-            var acct = F("AccountNumber");
-            m.PaymentType = "UsBankAccount"; m.AccountHolderName = $"{F("FirstName")} {F("LastName")}";
-            m.AccountNumber = "XXXXX" + (acct.Length >= 4 ? acct[^4..] : acct);
-            m.BankAccountType = F("AccountType").Length > 0 ? char.ToUpperInvariant(F("AccountType")[0]) + F("AccountType")[1..].ToLowerInvariant() : "";
+            var acct = Field("AccountNumber");
+            method.PaymentType = "UsBankAccount"; method.AccountHolderName = $"{Field("FirstName")} {Field("LastName")}";
+            method.AccountNumber = "XXXXX" + (acct.Length >= 4 ? acct[^4..] : acct);
+            method.BankAccountType = Field("AccountType").Length > 0 ? char.ToUpperInvariant(Field("AccountType")[0]) + Field("AccountType")[1..].ToLowerInvariant() : "";
         }
         else
         {
-            Need(F("NameOnAccount") != "", "nameonAccount");
-            if (F("NameOnAccount") != "") Need(Alpha(F("NameOnAccount")), "alpha");
-            Need(F("EmailAddress") != "", "emailaddress");
-            if (F("EmailAddress") != "") Need(Regex.IsMatch(F("EmailAddress"), @"^[^@\s]+@[^@\s]+\.[A-Za-z]{2,}$"), "invaliddetails");
-            m.PaymentType = "Paypal"; m.AccountHolderName = F("NameOnAccount"); m.Email = F("EmailAddress").ToLowerInvariant(); m.AccountNumber = m.Email;
+            Need(Field("NameOnAccount") != "", "nameonAccount");
+            if (Field("NameOnAccount") != "") Need(Alpha(Field("NameOnAccount")), "alpha");
+            Need(Field("EmailAddress") != "", "emailaddress");
+            if (Field("EmailAddress") != "") Need(Regex.IsMatch(Field("EmailAddress"), @"^[^@\s]+@[^@\s]+\.[A-Za-z]{2,}$"), "invaliddetails");
+            method.PaymentType = "Paypal"; method.AccountHolderName = Field("NameOnAccount"); method.Email = Field("EmailAddress").ToLowerInvariant(); method.AccountNumber = method.Email;
         }
-        if (kind != "paypal" && F("PostalCode") != "") Need(Regex.IsMatch(F("PostalCode"), @"^\d{5}(-\d{4})?$"), "validpostalcode");
-        var nick = F("NickName");
+        if (kind != "paypal" && Field("PostalCode") != "") Need(Regex.IsMatch(Field("PostalCode"), @"^\d{5}(-\d{4})?$"), "validpostalcode");
+        var nick = Field("NickName");
         Need(nick != "", "nickname");
         if (nick != "")
         {
@@ -228,8 +228,8 @@ public static class Site
             Need(Regex.IsMatch(nick, @"^[A-Za-z0-9 _]+$"), "alphanumeric");
             Need(member == null || !member.PaymentMethods.Any(p => p.Status == "Active" && string.Equals(p.NickName, nick, StringComparison.OrdinalIgnoreCase)), "nicknamealready");
         }
-        m.NickName = nick;
-        m.Zipcode = F("PostalCode");
-        return (codes.Select(c => (c, Messages.GetValueOrDefault(c, c))).ToList(), m);
+        method.NickName = nick;
+        method.Zipcode = Field("PostalCode");
+        return (codes.Select(c => (c, Messages.GetValueOrDefault(c, c))).ToList(), method);
     }
 }
