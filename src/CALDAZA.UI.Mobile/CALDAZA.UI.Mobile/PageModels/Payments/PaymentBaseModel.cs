@@ -517,8 +517,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Payments
                     {
                         case Device.Android:
                         case Device.iOS:
-                            bool paypalEnabled;
-                            IsEnablePaypalOption = bool.TryParse(jsonDocument.Replace("\"", "").Trim(), out paypalEnabled) && paypalEnabled;
+                            IsEnablePaypalOption = bool.TryParse(jsonDocument.Replace("\"", "").Trim(), out bool paypalEnabled) && paypalEnabled;
                             break;
                         case Device.UWP:
                             IsEnablePaypalOption = false;

@@ -79,7 +79,6 @@ namespace CALDAZA.UI.Mobile.Utility
             }
             catch
             {
-                jwToken = null;
             }
             if (jwToken == null)
             {
