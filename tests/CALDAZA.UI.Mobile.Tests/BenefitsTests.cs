@@ -247,7 +247,8 @@ public class BenefitsTests : PhoneTest
             case "one Medicare Advantage": cards[1]["IsEnrolledInMA"] = true; break;
             default: cards.ForEach(c => c["IsHealthPlanHasSubmittedDocument"] = false); break;
         }
-        var screen = await this.Open(Maria, "More", "Benefit ID Card");
+        // the More page keeps its messages after a visit to another page
+        var screen = await this.Open(Maria, "More", "FAQ", "< Back", "Benefit ID Card");
         Assert.Contains("Benefit Id Card", screen);
         Assert.Contains(message, screen);
         Assert.Equal(member == "one Medicare Advantage", screen.Contains("row: Maria Testa"));

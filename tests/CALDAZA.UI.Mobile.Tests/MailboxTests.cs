@@ -29,8 +29,6 @@ public class MailboxTests : PhoneTest
 
     static string Footer(string screen, string icon) => $"tap {Num(screen[screen.IndexOf("Select All")..], icon)}";
 
-    static string Badge(string screen) => Regex.Match(screen, "link \"Mailbox\"\\n\\s+(\\d+)\\n").Groups[1].Value;
-
     [Fact]
     public async Task AMessageOpensMarkedReadAndItsReferralLinkOpensTheReferral()
     {

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Resources;
+using System.Text.RegularExpressions;
 using CaldazaPhone;
 using CaldazaServer;
 using CALDAZA.UI.Mobile;
@@ -42,6 +43,9 @@ public abstract class PhoneTest : IAsyncLifetime
         });
         return this.Phone.Screen();
     }
+
+    /// <summary>The unread count on the header's Mailbox link.</summary>
+    protected static string Badge(string screen) => Regex.Match(screen, "link \"Mailbox\"\\n\\s+(\\d+)\\n").Groups[1].Value;
 
     /// <summary>Runs the commands in turn; returns the last screen.</summary>
     protected string Run(params string[] commands)

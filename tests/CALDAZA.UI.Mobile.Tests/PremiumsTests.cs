@@ -57,8 +57,16 @@ public class PremiumsTests : PhoneTest
         Assert.Contains($"Transaction ID\n  {paid.TransactionID}", screen);
         this.Run("tap \"Receipt\"");
         Assert.Contains("Transaction ID: " + paid.TransactionID, this.Download("OneTimeReceipt_700105-0012.pdf"));
-        Assert.StartsWith("== PremiumPage", this.Run("tap \"Go Back\""));
+        screen = this.Run("tap \"Go Back\"");
+        Assert.StartsWith("== PremiumPage", screen);
+        int unread = int.Parse(Badge(screen));
+        this.Me(Sam).Mail.Add(new Mail { MailId = 99, MailSubject = "New mail", From = "CALDAZA", MailDate = DateTime.Now });
         Assert.Contains(NoDue, this.Run("tap \"Make One-Time Payment\""));
+        // the Premiums page shown again follows the new mail and turns its announcements again
+        screen = this.Run("tap \"< Back\"");
+        Assert.Equal((unread + 1).ToString(), Badge(screen));
+        Assert.Contains("1 of 2", screen);
+        Assert.Contains("2 of 2", this.Run("wait 11"));
     }
 
     [Fact]

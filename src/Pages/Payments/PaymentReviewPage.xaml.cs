@@ -34,10 +34,9 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
-            if (!this._localViewModal.Loaded) return;
-
             this._localViewModal.SubscribeMailboxNotification();
             this._localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!this._localViewModal.Loaded) return;
 
             Task.Run(async () => {
                

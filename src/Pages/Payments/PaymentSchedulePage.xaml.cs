@@ -32,11 +32,10 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
-            if (!_localViewModal.Loaded)
-                return;
-
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded)
+                return;
 
             Task.Run(async () =>
             {

@@ -41,11 +41,10 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
             //It needs to be called first.
             base.OnAppearing();
 
-            if (!_localViewModal.Loaded)
-                return;
-
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded)
+                return;
 
             Task.Run(async () =>
             {

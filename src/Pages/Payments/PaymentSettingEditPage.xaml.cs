@@ -26,13 +26,13 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
-            if (!_localViewModal.Loaded)
-                return;
-
             _localViewModal.SubscribeMailboxNotification();
             setDefault.Toggled += Default_Toggled;
             this._localViewModal.SubscribeMessageCenter();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded)
+                return;
+
             _ = Task.Run(async () =>
             {
                 await _localViewModal.LoadMailNotification();

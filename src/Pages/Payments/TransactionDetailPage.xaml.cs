@@ -39,9 +39,9 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
             base.OnAppearing();
 
             //Stop Eariler call
-            if (!_localViewModal.Loaded) return;
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded) return;
 
             System.Threading.Tasks.Task.Run(async () =>
             {

@@ -31,12 +31,11 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         {
             base.OnAppearing();
 
+            _localViewModal.SubscribeMailboxNotification();
+
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (_localViewModal.Loaded)
             {
-                _localViewModal.SubscribeMailboxNotification();
-
-                _localViewModal.SubscribeAnnouncementPopupMessage();
-
                 Task.Run(async () =>
                 {
                     await _localViewModal.LoadMailNotification();

@@ -25,10 +25,10 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!_localPageModel.Loaded) return;
-
             _localPageModel.SubscribeMailboxNotification();
             _localPageModel.SubscribeAnnouncementPopupMessage();
+            if (!_localPageModel.Loaded) return;
+
             Task.Run(async () =>
             {
                 await _localPageModel.GetDisclaimer();

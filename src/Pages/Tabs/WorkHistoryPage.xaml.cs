@@ -33,13 +33,12 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         {
             base.OnAppearing();
 
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (_localViewModal.Loaded == false)
             {
                 return;
             }
-
-            _localViewModal.SubscribeMailboxNotification();
-            _localViewModal.SubscribeAnnouncementPopupMessage();
 
             if (App.IsRefreshWorkHistoryList)
             {

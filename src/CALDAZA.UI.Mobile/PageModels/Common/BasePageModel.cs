@@ -390,12 +390,14 @@ namespace CALDAZA.UI.Mobile.PageModels.Common
         }
 
         /// <summary>
-        /// Starts the announcement carousel's rotation when a page sends "StartAnnouncementCarousel" with true, stops it with false.
+        /// Starts the announcement carousel's rotation when a page sends "StartAnnouncementCarousel" with true, stops it with false;
+        /// a page shown again resumes the rotation of its expanded carousel.
         /// </summary>
         public void SubscribeAnnouncementPopupMessage()
         {
             MessagingCenter.Unsubscribe<string, bool>(this, "isStartAnnouncementCarousel");
             MessagingCenter.Subscribe<string, bool>(this, "isStartAnnouncementCarousel", (sender, start) => this.RotateAnnouncements(start));
+            this.RotateAnnouncements(this.AnnouncementIsExpanded);
         }
 
         public void UnsubscribeAnnouncementPopupMessage()

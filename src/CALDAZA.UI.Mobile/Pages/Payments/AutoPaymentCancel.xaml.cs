@@ -51,10 +51,10 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            this._localViewModal.SubscribeMailboxNotification();
+            this._localViewModal.SubscribeAnnouncementPopupMessage();
             if (this._localViewModal.Loaded)
             {
-                this._localViewModal.SubscribeMailboxNotification();
-                this._localViewModal.SubscribeAnnouncementPopupMessage();
                 Task.Run(async () =>
                 {
                     await _localViewModal.LoadMailNotification();

@@ -30,11 +30,10 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!_localViewModal.Loaded)
-                return;
-
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded)
+                return;
 
             Task.Run(async () =>
             {

@@ -36,6 +36,8 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
 
         protected override void OnAppearing()
         {
+            viewModel.SubscribeMailboxNotification();
+            viewModel.SubscribeAnnouncementPopupMessage();
             if (!viewModel.Loaded)
                 return;
 
@@ -48,8 +50,6 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
             viewModel.GetAccountDetails(false);
             viewModel.IsShowPaymentMethod = false;
             base.OnAppearing();
-            viewModel.SubscribeMailboxNotification();
-            viewModel.SubscribeAnnouncementPopupMessage();
             Task.Run(async () =>
             {
                 await viewModel.LoadMailNotification();

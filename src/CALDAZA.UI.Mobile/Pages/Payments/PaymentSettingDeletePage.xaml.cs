@@ -32,11 +32,11 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
-            if (!_localViewModal.Loaded) return;
-
             // Announcment subscribe
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded) return;
+
             Task.Run(async () =>
             {
                 await _localViewModal.LoadMailNotification();

@@ -39,12 +39,11 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
+            // required to subscribe on appearing to make the transaction page to refresh
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (_localViewModal.Loaded)
             {
-                // required to subscribe on appearing to make the transaction page to refresh
-                _localViewModal.SubscribeMailboxNotification();
-                _localViewModal.SubscribeAnnouncementPopupMessage();
-
                 Task.Run(async () =>
                 {
                     await _localViewModal.LoadMailNotification();

@@ -39,11 +39,10 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         {
             base.OnAppearing();
 
-            if (!_localViewModal.Loaded)
-                return;
-
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded)
+                return;
 
             Task.Run(async () =>
             {

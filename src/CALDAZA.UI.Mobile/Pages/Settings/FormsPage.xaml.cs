@@ -27,8 +27,6 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!FormPageModel.Loaded) { return; }
-
             FormPageModel.SubscribeMailboxNotification();
             FormPageModel.SubscribeAnnouncementPopupMessage();
 
@@ -36,6 +34,7 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
             {
                 FormPageModel.SubscribeMessageCenter();
             }
+            if (!FormPageModel.Loaded) { return; }
 
             Task.Run(async () =>
             {

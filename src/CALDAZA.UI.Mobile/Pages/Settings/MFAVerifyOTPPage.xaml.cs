@@ -33,10 +33,10 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (_localViewModal.Loaded)
             {
-                _localViewModal.SubscribeMailboxNotification();
-                _localViewModal.SubscribeAnnouncementPopupMessage();
                 Task.Run(async ()=>
                 {
                     await _localViewModal.LoadMailNotification();

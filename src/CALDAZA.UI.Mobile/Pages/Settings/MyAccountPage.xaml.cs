@@ -31,11 +31,15 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            MyAccountModel.SubscribeMailboxNotification();
+            MyAccountModel.SubscribeAnnouncementPopupMessage();
+            if (Xamarin.Forms.Device.RuntimePlatform == Device.Android)
+            {
+                MyAccountModel.SubscribeMessageCenter();
+            }
             if (!MyAccountModel.Loaded)
                 return;
 
-            MyAccountModel.SubscribeMailboxNotification();
-            MyAccountModel.SubscribeAnnouncementPopupMessage();
             MyAccountModel.ShowReferralMenu();
             MyAccountModel.ShowMFALink();
 
@@ -66,11 +70,6 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
                     
                 });
             });
-
-            if (Xamarin.Forms.Device.RuntimePlatform == Device.Android)
-            {
-                MyAccountModel.SubscribeMessageCenter();
-            }
 
             MyAccountModel.Loaded = false;
         }

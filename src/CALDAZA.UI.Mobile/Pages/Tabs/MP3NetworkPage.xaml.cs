@@ -29,10 +29,10 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (_localViewModal.Loaded)
             {
-                _localViewModal.SubscribeMailboxNotification();
-                _localViewModal.SubscribeAnnouncementPopupMessage();
                 _localViewModal.LoadHyperLinkSection();
 
                 //We have to make this part call in background Thread otherwise Modal animation will be affected.

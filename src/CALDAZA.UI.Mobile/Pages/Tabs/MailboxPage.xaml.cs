@@ -29,11 +29,11 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _localViewModal.SubscribeMailNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (!_localViewModal.Loaded)
                 return;
 
-            _localViewModal.SubscribeMailNotification();
-            _localViewModal.SubscribeAnnouncementPopupMessage();
             Task.Run(async () =>
             {
                 _localViewModal.IsAnnouncementReadyToLoadCarousel = await _localViewModal.LoadAnnouncements();

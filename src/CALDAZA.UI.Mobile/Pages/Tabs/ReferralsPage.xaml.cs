@@ -44,11 +44,10 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!_localViewModal.Loaded) return;
-
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
             _localViewModal.SubscribeMessage();
+            if (!_localViewModal.Loaded) return;
 
             Task.Run(async () =>
             {

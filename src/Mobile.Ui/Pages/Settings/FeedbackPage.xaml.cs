@@ -32,11 +32,10 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (_localViewModal.Loaded)
             {
-                _localViewModal.SubscribeMailboxNotification();
-                _localViewModal.SubscribeAnnouncementPopupMessage();
-
                 Task.Run(async () =>
                 {
                     if (_localViewModal.FeedbackTypes == null || _localViewModal.FeedbackTypes.Count <= 0)

@@ -28,12 +28,12 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
             viewModel?.SubscribeAnnouncementPopupMessage();
+            viewModel?.SubscribeMailboxNotification();
             if (viewModel!=null){
                 if (!viewModel.Loaded){
                     return;
                 }
                 viewModel.NavigationPageTitle = "Effective";
-                viewModel.SubscribeMailboxNotification();
                 Task.Run(async () => {await viewModel.LoadMailNotification();
                     viewModel.IsAnnouncementReadyToLoadCarousel = await viewModel.LoadAnnouncementsByArea("Premiums");
 

@@ -30,13 +30,12 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (!_localViewModal.Loaded)
             {
                 return;
             }
-
-            _localViewModal.SubscribeMailboxNotification();
-            _localViewModal.SubscribeAnnouncementPopupMessage();
 
             Task.Run(async () =>
             {

@@ -31,12 +31,12 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (!_localViewModal.Loaded)
             {
                 return;
             }
-            _localViewModal.SubscribeMailboxNotification();
-            _localViewModal.SubscribeAnnouncementPopupMessage();
             Task.Run(async () =>
             {
                 await _localViewModal.LoadMailNotification();

@@ -45,13 +45,13 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            vm.SubscribeMailboxNotification();
+            vm.SubscribeAnnouncementPopupMessage();
             if (!vm.Loaded)
             {
                 IsBusy = false;
                 return;
             }
-            vm.SubscribeMailboxNotification();
-            vm.SubscribeAnnouncementPopupMessage();
 
             Task.Run(async () =>
             {

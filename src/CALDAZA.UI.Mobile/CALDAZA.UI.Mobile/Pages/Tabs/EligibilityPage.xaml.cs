@@ -50,10 +50,10 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!_localViewModal.Loaded)
-                return;
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded)
+                return;
             Task.Run(async () =>
             {
                 await _localViewModal.LoadMailNotification();

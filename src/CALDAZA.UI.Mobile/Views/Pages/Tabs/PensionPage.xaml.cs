@@ -30,11 +30,11 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         {
             base.OnAppearing();
 
+            _pensionPageModel.SubscribeMailboxNotification();
+            _pensionPageModel.SubscribeAnnouncementPopupMessage();
             if (!_pensionPageModel.Loaded)
                 return;
 
-            _pensionPageModel.SubscribeMailboxNotification();
-            _pensionPageModel.SubscribeAnnouncementPopupMessage();
             if (Device.RuntimePlatform == Device.Android)
                 _pensionPageModel.SubscribeMessageCenter();
 

@@ -29,10 +29,10 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         {
             base.OnAppearing();
 
+            this._localViewModal.SubscribeMailboxNotification();
+            this._localViewModal.SubscribeAnnouncementPopupMessage();
             if (this._localViewModal.Loaded)
             {
-                this._localViewModal.SubscribeMailboxNotification();
-                this._localViewModal.SubscribeAnnouncementPopupMessage();
                 Task.Run(async () =>
                 {
                     await this._localViewModal.ShowMP3Menu();

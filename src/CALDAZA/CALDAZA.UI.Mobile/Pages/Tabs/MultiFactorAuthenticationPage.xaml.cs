@@ -53,11 +53,11 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if(!_localViewModal.Loaded){
                 return;
             }
-            _localViewModal.SubscribeMailboxNotification();
-            _localViewModal.SubscribeAnnouncementPopupMessage();
 
             Task.Run(async () =>
             {

@@ -44,11 +44,15 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!this._localViewModal.Loaded)
-                return;
             _localViewModal.Subscribe();
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (Device.RuntimePlatform == "Android")
+            {
+                _localViewModal.SubscribeMessageCenter();
+            }
+            if (!this._localViewModal.Loaded)
+                return;
             _localViewModal.IsShowBenefitIDCard = false;
             Task.Run(async () =>
             {
@@ -80,10 +84,6 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
                     }
                 });
             });
-            if (Device.RuntimePlatform == "Android")
-            {
-                _localViewModal.SubscribeMessageCenter();
-            }
             _localViewModal.RefetchSessionModel();
             _localViewModal.Loaded = false;
         }

@@ -27,15 +27,14 @@ namespace CALDAZA.UI.Mobile.Pages.Common
         {
             base.OnAppearing();
 
+            _localViewModal.SubscribeMailboxNotification();
+
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (!_localViewModal.Loaded)
             {
                 System.Diagnostics.Debug.WriteLine("not loaded => return");
                 return;
             }
-
-            _localViewModal.SubscribeMailboxNotification();
-
-            _localViewModal.SubscribeAnnouncementPopupMessage();
 
             //hide home button
             _localViewModal.ShowHomeButton = false;

@@ -21,10 +21,9 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!_localViewModal.Loaded) { return; }
-
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded) { return; }
 
             Task.Run(async () =>
             {

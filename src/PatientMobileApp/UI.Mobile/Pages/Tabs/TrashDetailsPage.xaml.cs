@@ -42,9 +42,9 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         {
             base.OnAppearing();
 
-            if (!detailPageModel.Loaded) return;
             detailPageModel.SubscribeMailNotification();
             detailPageModel.SubscribeAnnouncementPopupMessage();
+            if (!detailPageModel.Loaded) return;
 
             Task.Run(async () =>
             {

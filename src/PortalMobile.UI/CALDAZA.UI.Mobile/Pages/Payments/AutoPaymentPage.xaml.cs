@@ -38,10 +38,10 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _localViewModal.SubscribeMailboxNotification();
+            _localViewModal.SubscribeAnnouncementPopupMessage();
             if (_localViewModal.Loaded)
             {
-                _localViewModal.SubscribeMailboxNotification();
-                _localViewModal.SubscribeAnnouncementPopupMessage();
                 Task.Run(async () =>
                 {
                     await _localViewModal.LoadMailNotification();

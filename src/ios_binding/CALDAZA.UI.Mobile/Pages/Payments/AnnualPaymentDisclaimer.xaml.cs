@@ -29,11 +29,10 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
 		{
 			base.OnAppearing ();
 
-			if (!viewModel.Loaded)
-				return;
-
 			viewModel.SubscribeMailboxNotification ();
 			viewModel.SubscribeAnnouncementPopupMessage ();
+			if (!viewModel.Loaded)
+				return;
 
 			Task.Run(async () => {
 

@@ -30,11 +30,11 @@ namespace CALDAZA.UI.Mobile.Pages.Settings
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!_localViewModal.Loaded)
-                return;
             this._localViewModal.SubscribeMailboxNotification();
 
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded)
+                return;
 
             Task.Run(async () =>
             {

@@ -33,12 +33,12 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
+            _localViewModal.SubscribeMailboxNotification();
+
+            _localViewModal.SubscribeAnnouncementPopupMessage();
+
             if (_localViewModal.Loaded)
             {
-                _localViewModal.SubscribeMailboxNotification();
-
-                _localViewModal.SubscribeAnnouncementPopupMessage();
-
                  _ = Task.Run(async () =>
                  {
                      await _localViewModal.LoadMailNotification();

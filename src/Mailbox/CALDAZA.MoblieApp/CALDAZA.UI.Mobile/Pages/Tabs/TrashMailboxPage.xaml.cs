@@ -41,10 +41,10 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!_localViewModal.Loaded)
-                return;
             _localViewModal.SubscribeMailNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded)
+                return;
             Task.Run(async () =>
             {
                 _localViewModal.IsAnnouncementReadyToLoadCarousel = await _localViewModal.LoadAnnouncements();

@@ -34,10 +34,9 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
-            if (_localViewModal.Loaded == false) return;
-
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (_localViewModal.Loaded == false) return;
 
             _ = System.Threading.Tasks.Task.Run(async () =>
             {

@@ -47,13 +47,13 @@ namespace CALDAZA.UI.Mobile.Pages.Tabs
         {
             base.OnAppearing();
          
+            detailPageModel.SubscribeMailNotification();
+            detailPageModel.SubscribeAnnouncementPopupMessage();
             if (!detailPageModel.Loaded)
                 return;
 
             
 
-            detailPageModel.SubscribeMailNotification();
-            detailPageModel.SubscribeAnnouncementPopupMessage();
             Task.Run(async () =>
             {
                 detailPageModel.IsAnnouncementReadyToLoadCarousel = await detailPageModel.LoadAnnouncements();

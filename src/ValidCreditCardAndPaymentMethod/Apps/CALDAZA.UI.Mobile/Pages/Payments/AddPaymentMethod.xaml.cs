@@ -38,12 +38,17 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         {
             base.OnAppearing();
 
-            if (!_localViewModal.Loaded)
-                return;
-
             // Subscribes User Mail Box Notification
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+
+            // To Receive Call back from external app
+            MessagingCenter.Subscribe<string, string>("PaymentMehtod", "CallBack", (sender, alert) =>
+            {
+                _localViewModal.CallBackFromBrowser(alert);
+            });
+            if (!_localViewModal.Loaded)
+                return;
 
             Task.Run(async () =>
             {
@@ -75,13 +80,6 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
                         }
                     }
                 });
-            });
-
-
-            // To Receive Call back from external app
-            MessagingCenter.Subscribe<string, string>("PaymentMehtod", "CallBack", (sender, alert) =>
-            {
-                _localViewModal.CallBackFromBrowser(alert);
             });
 
             _localViewModal.Loaded = false;

@@ -32,11 +32,10 @@ namespace CALDAZA.UI.Mobile.Pages.Payments
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (!_localViewModal.Loaded) return;
-
             //Subscribe the Mailbox Notification
             _localViewModal.SubscribeMailboxNotification();
             _localViewModal.SubscribeAnnouncementPopupMessage();
+            if (!_localViewModal.Loaded) return;
 
             Task.Run(async () =>
             {
