@@ -256,6 +256,7 @@ public class SettingsTests : PhoneTest
         Assert.Equal(4, (int)stored["Rating"]);
         Assert.Equal("The app makes paying easy.", (string)stored["FeedBackComment"]);
         Assert.Equal(this.Store.ByUserName(Maria).EmpId, (int)stored["EmpId"]);
+        Assert.Equal(this.Store.ByUserName(Maria).EmpId, (int)stored["UserId"]);
     }
 
     [Fact]

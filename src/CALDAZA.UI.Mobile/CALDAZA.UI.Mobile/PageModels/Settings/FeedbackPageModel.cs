@@ -106,7 +106,7 @@ namespace CALDAZA.UI.Mobile.PageModels.Settings
                 IsBusy = true;
                 ObjFeedbackRequest.Rating = Rating;
                 ObjFeedbackRequest.FeedBackTypeId = ((FeedbackTypeModel)LSelectedCategory).FeedbackTypeID;
-                ObjFeedbackRequest.UserId = 2;
+                ObjFeedbackRequest.UserId = Convert.ToInt32(ObjSessionModel.empId);
                 ObjFeedbackRequest.FeedBackType = ((FeedbackTypeModel)LSelectedCategory).FeedbackType;
                 ObjFeedbackRequest.Description = ((FeedbackTypeModel)LSelectedCategory).Description;
 
